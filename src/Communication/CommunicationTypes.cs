@@ -46,9 +46,12 @@ public enum MessageSubtype : uint
     //Set Config subtype
     IgnoreIncludedConfig            = 0x00,
     ReplaceCurrentConfig            = 0x01,
+    ReadConfiguration               = IgnoreIncludedConfig,
+    WriteConfiguration              = ReplaceCurrentConfig,
 
     //Set Password Subtype
     ReplacePassword                 = 0x01,
+    WritePassword                   = ReplacePassword,
 
     SetPreAlarmMaskConfiguration    = 0x04,
     ReadPreAlarmMaskConfiguration   = 0x05,
@@ -62,6 +65,8 @@ public enum MessageSubtype : uint
     //Firmware subtype
     FirmwareDownload                = 0x01,
     FirmwareCRC                     = 0x02,
+    DownloadFirmwareAndErase        = FirmwareDownload,
+    UpdateFirmware                  = FirmwareCRC,
 }
 #endregion
 

@@ -39,7 +39,7 @@ static public class MarshallingUtilities
         return System.BitConverter.GetBytes(value);
     }
 
-    static public T ToStruct<T>(byte[] data) where T : struct
+    static public T ToStruct<T>(this byte[] data) where T : struct
     {
         if (data.Length != Marshal.SizeOf<T>())
         {
@@ -54,7 +54,7 @@ static public class MarshallingUtilities
 #pragma warning restore CA1416 // This call site is reachable on all platforms. 'Marshal.UnsafeAddrOfPinnedArrayElement(Array, Int32)' is unsupported on: 'ios', 'maccatalyst', 'tvos'
     }
 
-    static public byte[] ToBytes<T>(T value) where T:struct
+    static public byte[] ToBytes<T>(this T value) where T:struct
     {
         byte[] retVal = new byte[Marshal.SizeOf(value)];
 #pragma warning disable CA1416 // This call site is reachable on all platforms. 'Marshal.UnsafeAddrOfPinnedArrayElement(Array, Int32)' is unsupported on: 'ios', 'maccatalyst', 'tvos'

@@ -77,6 +77,7 @@ namespace MultiSensorSetupWizard.Communication
             {
                 HPF = cfg.nHPF,
                 LPF = cfg.nLPF,
+                EventWindow = cfg.fEventWindow,
                 EventCount = cfg.nEventCount,
                 AlarmWindow = cfg.fAlarmWindow,
                 SupervisionTolerance = cfg.nSupervisionTolerance
@@ -560,10 +561,6 @@ namespace MultiSensorSetupWizard.Communication
             };
         }
 
-        /// <summary>
-        /// fEventWindow is written from EventWindow. When reading,
-        /// ToMultiSensorAccelerationConfigurationDto does not set EventWindow.
-        /// </summary>
         private static MS_ACCELCONF ToMS_ACCELCONF(MultiSensorAccelerationConfigurationDto cfg)
         {
             return new MS_ACCELCONF

@@ -66,10 +66,9 @@ public static class ProgramUpdateDtoConverter
         var overlayData = ConvertDataDtoData(dataDto);
 
         var dataIndex = overlayStartAddress - startAddress;
-        // The end check is made against the inclusive end address. For example, with start 0 and
-        // end FF, 255 bytes at address 1 reach 0x100 and are rejected, even though they would fit.
+        // The end address is inclusive, so the data may reach up to and including it.
         ArgumentOutOfRangeException.ThrowIfLessThan(overlayStartAddress, startAddress, nameof(dataDto.Address));
-        ArgumentOutOfRangeException.ThrowIfGreaterThan(overlayStartAddress + overlayData.Length, endAddress,
+        ArgumentOutOfRangeException.ThrowIfGreaterThan(overlayStartAddress + overlayData.Length - 1, endAddress,
             nameof(dataDto.Data));
 
         Array.Copy(overlayData, 0, data, dataIndex, overlayData.Length);

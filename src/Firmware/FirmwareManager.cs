@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using MultiSensorSetupWizard.Services;
-using MultiSensor.Player.Avalonia.Extensions;
 using Microsoft.Extensions.Configuration;
 
 namespace MultiSensorSetupWizard.Firmware;

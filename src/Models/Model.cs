@@ -40,7 +40,7 @@ namespace MultiSensorSetupWizard.Models
             }
             catch (Exception ex)
             {
-                ex.LogError();
+                CustomLogging.LogError(ex);
                 return false;
             }
         }

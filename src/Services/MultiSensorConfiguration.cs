@@ -67,6 +67,131 @@ public record MultiSensorAlgorithmConfiguration
     public int EnableBFZoneFlag { get; set; }
 }
 
+public record MultiSensorAlgorithmCameraConfiguration
+{
+    public int VideoTargetListLength { get; set; }
+    public int ImageMaskXOffset { get; set; }
+    public int ImageMaskYOffset { get; set; }
+    public int BBHistoryListLength { get; set; }
+    public int BBMaxListLenght { get; set; }
+    public int ImageTargetMinSize { get; set; }
+    public int ImageTargetMaxSize { get; set; }
+    public int ImageTargetDistanceMin { get; set; }
+    public int ImageTargetDistanceMax { get; set; }
+    public float BackgroundImageErosion { get; set; }
+    public float[] BackgroundImageThreshold { get; set; } = new float[MS_ALGCAM.LEN_BACKGROUND_IMAGE_THRESHOLD];
+
+    public virtual bool Equals(MultiSensorAlgorithmCameraConfiguration? other)
+    {
+        return other != null
+            && ComparisonUtilities.CompareNonArrayFields(this, other)
+            && BackgroundImageThreshold.SequenceEqual(other.BackgroundImageThreshold);
+    }
+
+    public override int GetHashCode()
+    {
+        return base.GetHashCode();
+    }
+}
+
+public record MultiSensorAlgorithmPIRConfiguration
+{
+    public int WindowSize { get; set; }
+    public int ScoreHistSize { get; set; }
+    public int ConcatWindowSize { get; set; }
+    public int BackgroundStdev { get; set; }
+    public int BackgroundMeanMax { get; set; }
+    public int PreviousMeanSize { get; set; }
+    public int IntervalStartMult { get; set; }
+    public int IntervalStartMin { get; set; }
+    public int IntervalStartMax { get; set; }
+    public int IntervalEndMult { get; set; }
+    public int IntervalEndMin { get; set; }
+    public int IntervalEndMax { get; set; }
+    public float LearningFact { get; set; }
+    public float ForgetFact { get; set; }
+}
+
+public record MultiSensorAlgorithmAccelerationConfiguration
+{
+    public int EventScoreHistSize { get; set; }
+    public int BackgroundStdevMax { get; set; }
+    public int[] EventScoreHistTemp { get; set; } = new int[MS_ALGACCEL.LEN_EVENT_SCORE_TEMP];
+    public float EventScoreWeightMult { get; set; }
+    public float[] EventScoreTempWeight { get; set; } = new float[MS_ALGACCEL.LEN_EVENT_SCORE_TEMP];
+    public float ForgetFactor { get; set; }
+    public int ApplyAccelFactor { get; set; }
+
+    public virtual bool Equals(MultiSensorAlgorithmAccelerationConfiguration? other)
+    {
+        return other != null
+            && ComparisonUtilities.CompareNonArrayFields(this, other)
+            && EventScoreHistTemp.SequenceEqual(other.EventScoreHistTemp)
+            && EventScoreTempWeight.SequenceEqual(other.EventScoreTempWeight);
+    }
+
+    public override int GetHashCode()
+    {
+        return base.GetHashCode();
+    }
+}
+
+public record MultiSensorAlgorithmRadarConfiguration
+{
+    public int MinSignalStr { get; set; }
+    public float MaxKMeansError { get; set; }
+    public int CityDistThresh { get; set; }
+}
+
+public record MultiSensorAlgorithmAlarmConfiguration
+{
+    public int EventScoreThresh { get; set; }
+    public int[] AccumScoreThresh { get; set; } = new int[(int)Constants.Sides.SIDE_MAX];
+    public float AcceltPIRWeight { get; set; }
+    public float AccelCamWeighting { get; set; }
+
+    public virtual bool Equals(MultiSensorAlgorithmAlarmConfiguration? other)
+    {
+        return other != null
+            && ComparisonUtilities.CompareNonArrayFields(this, other)
+            && AccumScoreThresh.SequenceEqual(other.AccumScoreThresh);
+    }
+
+    public override int GetHashCode()
+    {
+        return base.GetHashCode();
+    }
+}
+
+public record MultiSensorAlgorithmPreAlarmConfiguration
+{
+    public int RadarTargDistance { get; set; }
+    public int RadarXLeft { get; set; }
+    public int RadarXRight { get; set; }
+    public int RadarYDistance { get; set; }
+    public float[] RadarDistThresh { get; set; } = new float[(int)Constants.Sides.SIDE_MAX];
+    public int CamRadarMinMax { get; set; }
+    public float[] PIR2Radar { get; set; } = new float[(int)Constants.Sides.SIDE_MAX];
+    public float[] Cam2BothPIR { get; set; } = new float[(int)Constants.Sides.SIDE_MAX];
+    public float Cam2PIRConf { get; set; }
+    public float Cam2PIRMin { get; set; }
+    public float Cam2PIRWeight { get; set; }
+
+    public virtual bool Equals(MultiSensorAlgorithmPreAlarmConfiguration? other)
+    {
+        return other != null
+            && ComparisonUtilities.CompareNonArrayFields(this, other)
+            && RadarDistThresh.SequenceEqual(other.RadarDistThresh)
+            && PIR2Radar.SequenceEqual(other.PIR2Radar)
+            && Cam2BothPIR.SequenceEqual(other.Cam2BothPIR);
+    }
+
+    public override int GetHashCode()
+    {
+        return base.GetHashCode();
+    }
+}
+
 public record MultiSensorDeviceInfo
 {
     public int DeviceType { get; set; }

@@ -8,6 +8,12 @@ public class MultiSensorConfigurationData : IConfigurationData
 {
     internal readonly MultiSensorConfigurationDto Dto;
 
+    public MultiSensorConfigurationData(MultiSensorConfigurationDto dto, string password)
+    {
+        Dto = dto;
+        Password = password;
+    }
+
     public string Name => Dto.Desecription;
 
     public string SerialNumber => Dto.SerialNumber.ToString("X", System.Globalization.CultureInfo.InvariantCulture);

@@ -27,9 +27,10 @@ namespace MultiSensorSetupWizard.Services
         /// </summary>
         public const string InstallationFolderKey = @"ROOTDIR";
         /// <summary>
-        /// Minimum required version of NM Service.exe for proper MultiSensor support.
+        /// Minimum required version of NM Service.exe for proper MultiSensor support, in the visible
+        /// form of the file version (2.60.0.0 => 2.600).
         /// </summary>
-        public static readonly Version MinimumSupportedVersion = new Version(2, 60);
+        public static readonly Version MinimumSupportedVersion = new Version(2, 600);
         /// <summary>
         /// Shared folder name used inside the Network Manager installation folder.
         /// </summary>
@@ -89,8 +90,7 @@ namespace MultiSensorSetupWizard.Services
             _serviceStatusService = serviceStatusService;
             _installationFolder = _io.GetRegistryValue(RegistryKeyPath, InstallationFolderKey);
             // Only resolves when TryGetFileVersion returns true, which requires a non-empty
-            // converted version such as "2.600". That parses to major 2, minor 600, which compares
-            // as at least the 2.60 minimum.
+            // converted version such as "2.600", which parses to major 2, minor 600.
             _nmServiceVersion = _io.TryGetFileVersion(Path.Combine(_installationFolder, ServiceExeName), out string? nmServiceFileVersion) ? Version.Parse(nmServiceFileVersion) : null;
         }
 

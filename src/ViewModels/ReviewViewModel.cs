@@ -185,7 +185,7 @@ namespace MultiSensorSetupWizard.ViewModels
                 _model.ConnectionInfo = _multiSensorConfigurationService.Save(
                     _model.ConnectionInfo,
                     _model.ConfigurationData,
-                    returnNewConnectionInfoOnSuccess: true,
+                    restart: true,
                     restartDelay);
             }
             catch (UnauthorizedAccessException ex)
