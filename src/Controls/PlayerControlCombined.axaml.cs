@@ -14,7 +14,6 @@ using Avalonia.Markup.Xaml.Styling;
 using Avalonia.ReactiveUI;
 using Avalonia.Threading;
 using ReactiveUI;
-using Bellarel.GStreamer.App;
 using MultiSensor.Player.Avalonia;
 
 namespace MultiSensorSetupWizard.Controls;

@@ -77,7 +77,7 @@ namespace MultiSensorSetupWizard.ViewModels
 
                 switch (_model.ConnectMode)
                 {
-                    case ConnectMode.New:
+                    case ConnectMode.NewDevice:
                         ShowDiscovery = true;
                         CanEditAddress = true;
                         break;

@@ -60,7 +60,7 @@ namespace MultiSensorSetupWizard.ViewModels
 
             // The summary is rebuilt on each activation, so edits made on earlier pages after a
             // previous visit show up. Pages returning null summaries are skipped.
-            this.WhenActivated(x =>
+            this.WhenActivated((System.Reactive.Disposables.CompositeDisposable x) =>
             {
                 SummaryCollection.Clear();
                 SummaryCollection.AddRange(pages.SelectMany(p => p.Summary() ?? Array.Empty<SummaryItem>()));

@@ -113,7 +113,7 @@ namespace MultiSensorSetupWizard.ViewModels
 
             // Runs on every activation, so coming back to this page discards any half-finished
             // wizard state and rebuilds the list from the stored configurations.
-            this.WhenActivated(disposables =>
+            this.WhenActivated((System.Reactive.Disposables.CompositeDisposable disposables) =>
             {
                 this.Reset();
                 this.GetConfigureMenuActions();

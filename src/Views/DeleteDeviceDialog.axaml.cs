@@ -1,6 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.ReactiveUI;
-using MultiSensorSetupWizard.Extensions;
 using MultiSensorSetupWizard.ViewModels;
 using ReactiveUI;
 using System;

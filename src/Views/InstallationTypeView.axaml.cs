@@ -8,7 +8,7 @@ public partial class InstallationTypeView : ReactiveUserControl<InstallationType
     public InstallationTypeView()
     {
         // Loads the XAML markup, which creates the three radio buttons bound to
-        // SelectedInstallationType.
+        // InstallationType.
         InitializeComponent();
     }
 }

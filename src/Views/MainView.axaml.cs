@@ -3,6 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Diagnostics.Tracing;
 using System.Net.NetworkInformation;
 using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Avalonia.Controls;
@@ -36,6 +37,27 @@ public partial class MainView : ReactiveWindow<MainViewModel>, IInteractionHandl
         });
 
         Closing += OnWindowClosing;
+    }
+
+    private bool _exitConfirmed;
+
+    private async void OnWindowClosing(object? sender, WindowClosingEventArgs e)
+    {
+        if (_exitConfirmed || ViewModel == null) return;
+
+        // The close waits for the answer: true closes, false leaves the device's configuration,
+        // null stays.
+        e.Cancel = true;
+        var exit = await ViewModel.ExitConfigurationCommand.Execute(ViewModel.Model.DeviceConfiguration);
+        if (exit == true)
+        {
+            _exitConfirmed = true;
+            Close();
+        }
+        else if (exit == false)
+        {
+            ViewModel.CurrentPage = ViewModel.Pages[0];
+        }
     }
 
     private void SetupCustomTitleBar()
