@@ -15,7 +15,7 @@ namespace MultiSensorDevice;
 
 public record DeviceOptions
 {
-    /// <summary>Configuration port; 0 takes a free one (kept across restarts).</summary>
+    /// <summary>Configuration port on the device's address; 0 takes a free one (kept across restarts).</summary>
     public int Port { get; init; } = ConnectionInfo.DefaultConfigurationPort;
     public int VideoPort { get; init; } = 10009;
     public string Password { get; init; } = "";
@@ -65,7 +65,7 @@ public sealed class Device : IDisposable
     {
         lock (_lock)
         {
-            _listener = new TcpListener(IPAddress.Any, Port);
+            _listener = new TcpListener(Address, Port);
             _listener.Start();
             Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
             _ = AcceptAsync(_listener);
