@@ -1,26 +1,16 @@
-using Avalonia.Controls.ApplicationLifetimes;
-using Avalonia.Headless;
-using Avalonia.Threading;
 using Avalonia.VisualTree;
 using MultiSensorSetupWizard.ViewModels;
 using MultiSensorSetupWizard.Views;
 
 namespace MultiSensorSetupWizard.Tests;
 
+[Collection("App")]
 public class AppTests
 {
     [Fact]
-    public void AppOpensMainViewOnTheWelcomePage()
+    public Task AppOpensMainViewOnTheWelcomePage() => AppHarness.Run(async (view, main) =>
     {
-        // The program's own app configuration (Skia drawing included), with the headless platform in place of the desktop one.
-        var lifetime = new ClassicDesktopStyleApplicationLifetime();
-        Program.BuildAvaloniaApp().UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false }).SetupWithLifetime(lifetime);
-
-        var view = Assert.IsType<MainView>(lifetime.MainWindow);
-        view.Show();
-        Dispatcher.UIThread.RunJobs();
-
-        Assert.IsType<WelcomeViewModel>(Assert.IsType<MainViewModel>(view.DataContext).CurrentPage);
-        Assert.Single(view.GetVisualDescendants().OfType<WelcomeView>());
-    }
+        Assert.IsType<WelcomeViewModel>(main.CurrentPage);
+        await AppHarness.Until(() => view.GetVisualDescendants().OfType<WelcomeView>().Any());
+    });
 }

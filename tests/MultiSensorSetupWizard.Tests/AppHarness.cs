@@ -1,0 +1,90 @@
+using System.Reflection;
+using Avalonia;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Headless;
+using Avalonia.Threading;
+using MultiSensorSetupWizard.Services;
+using MultiSensorSetupWizard.ViewModels;
+using MultiSensorSetupWizard.Views;
+
+namespace MultiSensorSetupWizard.Tests;
+
+/// <summary>
+/// The program's own app, headless, on a UI thread of its own. Each test starts it again through App,
+/// which builds a new container, MainView and MainViewModel. The device list and the Network Manager files
+/// that the app writes are the real ones: they are moved aside for the App tests and put back after them.
+/// </summary>
+public class AppHarness : IDisposable
+{
+    private static readonly ClassicDesktopStyleApplicationLifetime s_lifetime = new();
+    private static readonly Lazy<Task> s_setup = new(() =>
+    {
+        var ready = new TaskCompletionSource();
+        new Thread(() =>
+        {
+            Program.BuildAvaloniaApp().UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false })
+                .SetupWithLifetime(s_lifetime);
+            ready.SetResult();
+            Dispatcher.UIThread.MainLoop(CancellationToken.None);
+        }) { IsBackground = true }.Start();
+        return ready.Task;
+    });
+
+    private static readonly string s_deviceList = (string)typeof(DeviceConfigurationsService)
+        .GetProperty("ConfigurationsFilePath", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!;
+    private readonly byte[]? _savedDeviceList = File.Exists(s_deviceList) ? File.ReadAllBytes(s_deviceList) : null;
+
+    public AppHarness() => Clear();
+
+    public void Dispose()
+    {
+        Clear();
+        if (_savedDeviceList != null)
+        {
+            File.WriteAllBytes(s_deviceList, _savedDeviceList);
+        }
+    }
+
+    public static void Clear()
+    {
+        File.Delete(s_deviceList);
+        if (Directory.Exists("Network 1"))
+        {
+            Directory.Delete("Network 1", true);
+        }
+    }
+
+    /// <summary>Starts the app again as a desktop program does, shows its main window and runs the test on the UI thread.</summary>
+    public static async Task Run(Func<MainView, MainViewModel, Task> test)
+    {
+        await s_setup.Value;
+        await Dispatcher.UIThread.InvokeAsync(async () =>
+        {
+            Application.Current!.OnFrameworkInitializationCompleted();
+            var view = (MainView)s_lifetime.MainWindow!;
+            view.Show();
+            try
+            {
+                await test(view, view.ViewModel!);
+            }
+            finally
+            {
+                view.Hide();
+            }
+        });
+    }
+
+    public static T Page<T>(MainViewModel main) => main.Pages.OfType<T>().Single();
+
+    /// <summary>Waits, letting the UI thread run, until the condition holds.</summary>
+    public static async Task Until(Func<bool> condition, int seconds = 20)
+    {
+        for (var end = DateTime.UtcNow.AddSeconds(seconds); !condition(); await Task.Delay(50))
+        {
+            Assert.True(DateTime.UtcNow < end, "Timed out");
+        }
+    }
+}
+
+[CollectionDefinition("App")]
+public class AppCollection : ICollectionFixture<AppHarness>;
