@@ -1,3 +1,5 @@
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using System.Reflection;
 using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
@@ -62,7 +64,9 @@ public class AppHarness : IDisposable
         {
             Application.Current!.OnFrameworkInitializationCompleted();
             var view = (MainView)s_lifetime.MainWindow!;
+            var activated = view.ViewModel!.CurrentPage.Activator.Activated.FirstAsync().ToTask();
             view.Show();
+            await activated;
             try
             {
                 await test(view, view.ViewModel!);
