@@ -25,7 +25,7 @@ public class ReviewTests
     }
 
     /// <summary>Adds a device on the Welcome page, connects on the Discovery page and goes on with Next to the Review page.</summary>
-    private static async Task ToReview(MainViewModel main, string host, string? newAddress = null, string? newPassword = null)
+    private static async Task ToReview(MainViewModel main, string host, string? newAddress = null, string? newPassword = null, bool useDhcp = false)
     {
         var welcome = AppHarness.Page<WelcomeViewModel>(main);
         var discovery = AppHarness.Page<DiscoveryViewModel>(main);
@@ -37,9 +37,10 @@ public class ReviewTests
 
         while (main.CurrentPage is not ReviewViewModel)
         {
-            if (main.CurrentPage is NetworkingViewModel networking && newAddress != null)
+            if (main.CurrentPage is NetworkingViewModel networking)
             {
-                networking.IpAddress = newAddress;
+                networking.IpAddress = newAddress ?? networking.IpAddress;
+                networking.UseDhcp = useDhcp;
             }
             if (main.CurrentPage is DevicePasswordViewModel password && newPassword != null)
             {
@@ -85,6 +86,24 @@ public class ReviewTests
             var welcome = Assert.IsType<WelcomeViewModel>(main.CurrentPage);
             await AppHarness.Until(() => welcome.ConfiguredDevices.Count == 1);
             Assert.Equal("127.0.0.13", welcome.ConfiguredDevices[0].Address);
+        });
+    }
+
+    [Fact]
+    public async Task ApplyWithDhcpSwitchedOnFindsTheDeviceByItsVideoAnnouncement()
+    {
+        using var device = StartDevice("127.0.0.16");
+        await AppHarness.Run(async (_, main) =>
+        {
+            await ToReview(main, "127.0.0.16", useDhcp: true);
+            var started = DateTime.UtcNow;
+
+            await Task.Delay(300);
+            Assert.True(await main.NavigateNextCommand.Execute());
+
+            Assert.InRange(DateTime.UtcNow - started, TimeSpan.Zero, TimeSpan.FromSeconds(30));
+            Assert.Equal(0, device.Configuration.sNetConf.nBitField & (int)MultiSensorSetupWizard.Models.NetworkConfigurations.DisableDhcp);
+            Assert.Equal("127.0.0.16", main.Model.DeviceConfiguration!.IpAddress.ToString());
         });
     }
 
