@@ -357,9 +357,9 @@ namespace MultiSensorSetupWizard.ViewModels
 
         private void ShowFirmwareDownloadProgress(int blockNumber, FirmwareDownload firmwareDownload)
         {
-            // Called from the download thread for each block; it sets the value shown on the
-            // progress bar.
-            UpgradeBlockNumber = blockNumber;
+            // Called from the download thread with the zero-based index of each block done; the
+            // progress bar shows the count of blocks downloaded.
+            UpgradeBlockNumber = blockNumber + 1;
         }
 
         private void UpdateFirmwareInformation()

@@ -33,6 +33,12 @@ public sealed class Device : IDisposable
 {
     private const int MaskLength = MS_SetMaskingConfiguration.LEN_MASKING_DATA;
 
+    /// <summary>
+    /// Time a firmware block takes before it is answered, as a real device erases and writes flash: kept
+    /// small, but long enough for the wizard's progress bar and Cancel to be seen on the 3-block bundle.
+    /// </summary>
+    private static readonly TimeSpan s_blockWriteTime = TimeSpan.FromMilliseconds(300);
+
     private readonly DeviceOptions _options;
     private readonly object _lock = new();
     private readonly List<TcpClient> _clients = [];
@@ -287,6 +293,7 @@ public sealed class Device : IDisposable
             case MessageType.Firmware when subtype == MessageSubtype.DownloadFirmwareAndErase:
                 var block = payload.ToStruct<MS_DownloadFirmware>();
                 _firmwareBlocks[block.Address] = block.Payload;
+                Thread.Sleep(s_blockWriteTime);
                 return Reply(MessageType.Firmware, new MS_DownloadFirmwareReturn { Subtype = (int)subtype, Address = block.Address });
 
             case MessageType.Firmware when subtype == MessageSubtype.UpdateFirmware:
