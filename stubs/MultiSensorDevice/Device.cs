@@ -181,7 +181,7 @@ public sealed class Device : IDisposable
                 _clients.Add(client);
             }
 
-            _ = Task.Run(() => Serve(client));
+            new Thread(() => Serve(client)) { IsBackground = true }.Start();
         }
     }
 
