@@ -2,9 +2,11 @@ using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Reflection;
 using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
 using Avalonia.Threading;
+using Avalonia.VisualTree;
 using MultiSensorSetupWizard.Services;
 using MultiSensorSetupWizard.ViewModels;
 using MultiSensorSetupWizard.Views;
@@ -73,6 +75,9 @@ public class AppHarness : IDisposable
             }
             finally
             {
+                // Radio buttons of a page left open in this hidden window would share their group with the next test's.
+                view.ViewModel!.CurrentPage = view.ViewModel.Pages[0];
+                await Until(() => !view.GetVisualDescendants().OfType<RadioButton>().Any());
                 view.Hide();
             }
         });

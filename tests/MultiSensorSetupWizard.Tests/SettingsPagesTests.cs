@@ -38,9 +38,6 @@ public class SettingsPagesTests
             (discovery.Host, discovery.Port, discovery.Password) = (device.Address.ToString(), device.Port.ToString(), "secret");
             Assert.True(await discovery.NavigateNextCommand.Execute());
             await test(view, main);
-            // Radio buttons of a page left open in this hidden window would share their group with the next test's.
-            main.CurrentPage = main.Pages[0];
-            await AppHarness.Until(() => !view.GetVisualDescendants().OfType<RadioButton>().Any());
         });
     }
 
