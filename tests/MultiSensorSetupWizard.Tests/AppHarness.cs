@@ -85,6 +85,22 @@ public class AppHarness : IDisposable
 
     public static T Page<T>(MainViewModel main) => main.Pages.OfType<T>().Single();
 
+    /// <summary>Welcome's Add Device, answered as the dialog would; returns the Discovery page once it is shown.</summary>
+    public static async Task<DiscoveryViewModel> AddDevice(MainViewModel main)
+    {
+        var discovery = Page<DiscoveryViewModel>(main);
+        var shown = discovery.Activator.Activated.FirstAsync().ToTask();
+        var welcome = Page<WelcomeViewModel>(main);
+        welcome.AddDeviceInteraction.RegisterHandler(async ctx =>
+        {
+            ctx.Input.NewName = "Gate";
+            ctx.SetOutput(await ctx.Input.AddCommand.Execute());
+        });
+        await welcome.AddDeviceCommand.Execute();
+        await shown;
+        return discovery;
+    }
+
     /// <summary>Waits, letting the UI thread run, until the condition holds.</summary>
     public static async Task Until(Func<bool> condition, int seconds = 20)
     {

@@ -37,25 +37,6 @@ public class DiscoveryFirmwareTests : IDisposable
 
     private static string Name(Device device) => MessageHelper.FromStringBytes(device.Configuration.szDesc);
 
-    /// <summary>
-    /// Welcome's Add Device once Welcome is shown, answered as the dialog would; the wizard moves on to Discovery,
-    /// which fills its fields when shown.
-    /// </summary>
-    private static async Task<DiscoveryViewModel> AddDevice(MainViewModel main)
-    {
-        var welcome = AppHarness.Page<WelcomeViewModel>(main);
-        await AppHarness.Until(() => welcome.ConfigureMenuActions.Count > 0);
-        welcome.AddDeviceInteraction.RegisterHandler(async ctx =>
-        {
-            ctx.Input.NewName = "Gate";
-            ctx.SetOutput(await ctx.Input.AddCommand.Execute());
-        });
-        await welcome.AddDeviceCommand.Execute();
-        var discovery = Assert.IsType<DiscoveryViewModel>(main.CurrentPage);
-        await AppHarness.Until(() => discovery.Host != "");
-        return discovery;
-    }
-
     /// <summary>Next as the button does, after the navigation debounce.</summary>
     private static async Task<bool> Next(MainViewModel main)
     {
@@ -65,7 +46,7 @@ public class DiscoveryFirmwareTests : IDisposable
 
     private static async Task<FirmwareViewModel> Connect(MainViewModel main, Device device)
     {
-        var discovery = await AddDevice(main);
+        var discovery = await AppHarness.AddDevice(main);
         (discovery.Host, discovery.Password) = (device.Address.ToString(), "secret");
         Assert.True(await Next(main));
         var firmware = Assert.IsType<FirmwareViewModel>(main.CurrentPage);
@@ -86,7 +67,7 @@ public class DiscoveryFirmwareTests : IDisposable
 
         await AppHarness.Run(async (_, main) =>
         {
-            var discovery = await AddDevice(main);
+            var discovery = await AppHarness.AddDevice(main);
             discovery.Password = "typed";
             string[] names = [Name(device), Name(knownByName), Name(knownByAddress)];
             await AppHarness.Until(() => names.All(name => discovery.DiscoveredDevices.Any(d => d.Name == name)));
@@ -119,7 +100,7 @@ public class DiscoveryFirmwareTests : IDisposable
 
         await AppHarness.Run(async (_, main) =>
         {
-            var discovery = await AddDevice(main);
+            var discovery = await AppHarness.AddDevice(main);
             (discovery.Host, discovery.Port, discovery.Password) = ("127.0.0.25", "x", "secret");
             Assert.False(await Next(main));
             Assert.Equal((Resources.ErrorInvalid, ""), (discovery.ConnectionError, discovery.PasswordError));

@@ -27,12 +27,7 @@ public class ReviewTests
     /// <summary>Adds a device on the Welcome page, connects on the Discovery page and goes on with Next to the Review page.</summary>
     private static async Task ToReview(MainViewModel main, string host, string? newAddress = null, string? newPassword = null, bool useDhcp = false)
     {
-        var welcome = AppHarness.Page<WelcomeViewModel>(main);
-        var discovery = AppHarness.Page<DiscoveryViewModel>(main);
-        var activated = discovery.Activator.Activated.FirstAsync().ToTask();
-        welcome.AddDeviceInteraction.RegisterHandler(ctx => ctx.SetOutput("Gate"));
-        await welcome.AddDeviceCommand.Execute();
-        await activated;
+        var discovery = await AppHarness.AddDevice(main);
         (discovery.Host, discovery.Port, discovery.Password) = (host, "10013", "secret");
 
         while (main.CurrentPage is not ReviewViewModel)

@@ -137,10 +137,7 @@ public class WelcomeTests
         bool? answer = null;
         main.ExitConfigurationInteraction.RegisterHandler(async ctx =>
             ctx.SetOutput(await (answer == null ? ctx.Input.CancelCommand : ctx.Input.ExitCommand).Execute()));
-        var welcome = AppHarness.Page<WelcomeViewModel>(main);
-        welcome.AddDeviceInteraction.RegisterHandler(ctx => ctx.SetOutput("Gate"));
-        await welcome.AddDeviceCommand.Execute();
-        await AppHarness.Until(() => main.CurrentPage is DiscoveryViewModel);
+        await AppHarness.AddDevice(main);
 
         view.Close();
         await Task.Delay(200);
