@@ -144,16 +144,12 @@ public class NODE
 {
     [XmlAttribute("id")]
     public int Id { get; set; }
-
     [XmlAttribute("logging")]
     public int Logging { get; set; }
-
     [XmlAttribute("ip")]
     public string? IP { get; set; }
-
     [XmlAttribute("type")]
     public int Type { get; set; }
-
     [XmlAttribute("desc")]
     public string Description { get; set; }
 }

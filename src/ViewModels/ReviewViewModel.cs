@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.ObjectModel;
 using System.Net.NetworkInformation;
+using System.Reactive.Disposables;
 using System.Threading.Tasks;
 using MultiSensorSetupWizard.Models;
 using MultiSensorSetupWizard.Assets;
@@ -60,7 +61,7 @@ namespace MultiSensorSetupWizard.ViewModels
 
             // The summary is rebuilt on each activation, so edits made on earlier pages after a
             // previous visit show up. Pages returning null summaries are skipped.
-            this.WhenActivated((System.Reactive.Disposables.CompositeDisposable x) =>
+            this.WhenActivated((CompositeDisposable x) =>
             {
                 SummaryCollection.Clear();
                 SummaryCollection.AddRange(pages.SelectMany(p => p.Summary() ?? Array.Empty<SummaryItem>()));

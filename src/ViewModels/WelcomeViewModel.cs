@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Reactive;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Zeroconf;
@@ -113,7 +114,7 @@ namespace MultiSensorSetupWizard.ViewModels
 
             // Runs on every activation, so coming back to this page discards any half-finished
             // wizard state and rebuilds the list from the stored configurations.
-            this.WhenActivated((System.Reactive.Disposables.CompositeDisposable disposables) =>
+            this.WhenActivated((CompositeDisposable disposables) =>
             {
                 this.Reset();
                 this.GetConfigureMenuActions();

@@ -50,7 +50,6 @@ public static class ZeroconfResolver
                     var address = srv == null ? null : records.OfType<ARecord>().FirstOrDefault(r => r.Name == srv.Target);
                     if (srv == null || address == null)
                     {
-                        mdns.SendQuery(pointer.DomainName, type: DnsType.SRV);
                         continue;
                     }
 
