@@ -15,8 +15,9 @@ namespace MultiSensorSetupWizard.Tests;
 
 /// <summary>
 /// The program's own app, headless, on a UI thread of its own. Each test starts it again through App,
-/// which builds a new container, MainView and MainViewModel. The device list and the Network Manager files
-/// that the app writes are the real ones: they are moved aside for the App tests and put back after them.
+/// which builds a new container, MainView and MainViewModel. The device list that the app writes is the real
+/// one: it is moved aside for the App tests and put back after them. The Network Manager files, which it
+/// writes in the tests' own folder here, are deleted.
 /// </summary>
 public class AppHarness : IDisposable
 {
@@ -93,12 +94,19 @@ public class AppHarness : IDisposable
         var welcome = Page<WelcomeViewModel>(main);
         welcome.AddDeviceInteraction.RegisterHandler(async ctx =>
         {
-            ctx.Input.NewName = "Gate";
+            ctx.Input.NewName = " Gate ";
             ctx.SetOutput(await ctx.Input.AddCommand.Execute());
         });
         await welcome.AddDeviceCommand.Execute();
         await shown;
         return discovery;
+    }
+
+    /// <summary>Next as the button does, after the navigation debounce.</summary>
+    public static async Task<bool> Next(MainViewModel main)
+    {
+        await Task.Delay(300);
+        return await main.NavigateNextCommand.Execute();
     }
 
     /// <summary>Waits, letting the UI thread run, until the condition holds.</summary>

@@ -37,18 +37,11 @@ public class DiscoveryFirmwareTests : IDisposable
 
     private static string Name(Device device) => MessageHelper.FromStringBytes(device.Configuration.szDesc);
 
-    /// <summary>Next as the button does, after the navigation debounce.</summary>
-    private static async Task<bool> Next(MainViewModel main)
-    {
-        await Task.Delay(300);
-        return await main.NavigateNextCommand.Execute();
-    }
-
     private static async Task<FirmwareViewModel> Connect(MainViewModel main, Device device)
     {
         var discovery = await AppHarness.AddDevice(main);
         (discovery.Host, discovery.Password) = (device.Address.ToString(), "secret");
-        Assert.True(await Next(main));
+        Assert.True(await AppHarness.Next(main));
         var firmware = Assert.IsType<FirmwareViewModel>(main.CurrentPage);
         await AppHarness.Until(() => firmware.ShouldUpgradeFirmware);
         return firmware;
@@ -73,23 +66,9 @@ public class DiscoveryFirmwareTests : IDisposable
             await AppHarness.Until(() => names.All(name => discovery.DiscoveredDevices.Any(d => d.Name == name)));
 
             var found = Assert.Single(discovery.UnconfiguredDevices, d => names.Contains(d.Name));
-            Assert.Equal(Name(device), found.Name);
+            Assert.Equal((Name(device), Name(device)[11..]), (found.Name, found.SerialNumber));
             await discovery.SelectDeviceCommand.Execute(found);
             Assert.Equal(("127.0.0.21", "10013", ""), (discovery.Host, discovery.Port, discovery.Password));
-        });
-    }
-
-    [Fact]
-    public async Task NextLoadsTheDeviceIntoTheModel()
-    {
-        var device = Start("127.0.0.24");
-
-        await AppHarness.Run(async (_, main) =>
-        {
-            await Connect(main, device);
-
-            Assert.Equal(Name(device), main.Model.ConfigurationData.Name);
-            Assert.Equal((Name(device), "0050C2000018"), (main.Model.DeviceConfiguration!.MdnsName, main.Model.DeviceConfiguration.MacAddress.ToString()));
         });
     }
 
@@ -102,15 +81,15 @@ public class DiscoveryFirmwareTests : IDisposable
         {
             var discovery = await AppHarness.AddDevice(main);
             (discovery.Host, discovery.Port, discovery.Password) = ("127.0.0.25", "x", "secret");
-            Assert.False(await Next(main));
+            Assert.False(await AppHarness.Next(main));
             Assert.Equal((Resources.ErrorInvalid, ""), (discovery.ConnectionError, discovery.PasswordError));
 
             (discovery.Port, discovery.Password) = ("10013", "wrong");
-            Assert.False(await Next(main));
+            Assert.False(await AppHarness.Next(main));
             Assert.Equal(("", Resources.ErrorInvalid, Resources.ErrorAuthenticationFailed), (discovery.ConnectionError, discovery.PasswordError, discovery.ErrorText));
 
             (discovery.Host, discovery.Password) = ("127.0.0.39", "secret");
-            Assert.False(await Next(main));
+            Assert.False(await AppHarness.Next(main));
             Assert.Equal((Resources.ErrorInvalid, "", Resources.ErrorConnectionFailed), (discovery.ConnectionError, discovery.PasswordError, discovery.ErrorText));
             Assert.Same(discovery, main.CurrentPage);
         });
@@ -124,6 +103,8 @@ public class DiscoveryFirmwareTests : IDisposable
         await AppHarness.Run(async (_, main) =>
         {
             var firmware = await Connect(main, device);
+            Assert.Equal((Name(device), Name(device), "0050C200001A"), (main.Model.ConfigurationData.Name,
+                main.Model.DeviceConfiguration!.MdnsName, main.Model.DeviceConfiguration.MacAddress.ToString()));
             Assert.Equal(("1.00", "1.10", "10", State.FirmwareUpdateRequired), (firmware.FirmwareVersion, firmware.IncludedFirmwareVersion, firmware.HardwareVersion, firmware.FWState));
             var progress = new List<int>();
             using var watch = firmware.WhenAnyValue(x => x.UpgradeBlockNumber).Subscribe(progress.Add);

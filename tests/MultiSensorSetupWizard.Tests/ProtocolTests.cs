@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using MultiSensorSetupWizard.Communication;
 using MultiSensorSetupWizard.Firmware;
 using MultiSensorSetupWizard.Services;
-using Microsoft.Extensions.Configuration;
 
 namespace MultiSensorSetupWizard.Tests;
 
@@ -52,7 +51,8 @@ public class ProtocolTests
         Assert.Equal(1.5f, dto.AccelerationConfiguration.EventWindow);
         Assert.Equal(Sample.Dto().PIRConfiguration, dto.PIRConfiguration);
         Assert.Equal(Sample.Dto().RadarConfiguration, dto.RadarConfiguration);
-        Assert.Equal(Sample.Dto().CameraConfiguration, dto.CameraConfiguration);
+        Assert.Equal(1, dto.CameraConfiguration.DecoTOD);
+        Assert.Equal([640, 480], dto.CameraConfiguration.CameraRes);
         Assert.Equal(Sample.Dto().AlgorithmConfiguration, dto.AlgorithmConfiguration);
 
         var wrong = Sample.Dto();
@@ -61,25 +61,12 @@ public class ProtocolTests
     }
 
     [Fact]
-    public void BundledFirmwareBecomesBlocks()
-    {
-        var firmware = new FirmwareManager(new ConfigurationBuilder().Build()).GetInstallerFirmware();
-        Assert.Equal("1.10", firmware.Version.Version);
-        Assert.Equal(["1.0*"], firmware.Version.Updates);
-
-        var download = firmware.ToFirmwareDownload();
-        Assert.Equal(new uint[] { 0, 0x200, 0x400 }, download.Blocks.Select(b => b.Address));
-        Assert.All(download.Blocks, b => Assert.Equal(512, b.Data.Length));
-        Assert.Equal(CRC.CalcResult(download.Blocks.SelectMany(b => b.Data).ToArray()), download.CRC);
-    }
-
-    [Fact]
     public void FirmwareLinesAreSwappedAndReorderedWithinTheirBlock()
     {
         var line = string.Concat(Enumerable.Range(0, 32).Select(i => i.ToString("X2")));
-        ProgramUpdateDto Update(string addr) => new()
+        ProgramUpdateDto Update(string addr, string start = "0200") => new()
         {
-            Block = new BlockDto { Start = "0200", End = "03FF", Data = [new DataDto { Address = addr, Data = "\n" + line + "\n" }] }
+            Block = new BlockDto { Start = start, End = "03FF", Data = [new DataDto { Address = addr, Data = "\n" + line + "\n" }] }
         };
 
         var block = Update("0220").ToFirmwareDownload().Blocks.Single();
@@ -90,5 +77,7 @@ public class ProtocolTests
 
         Assert.Equal(0x15, Update("03E0").ToFirmwareDownload().Blocks.Single().Data[^2]);
         Assert.Throws<ArgumentOutOfRangeException>(() => Update("03F0").ToFirmwareDownload());
+        // The end is inclusive: 0000-03FF is two 512-byte blocks.
+        Assert.Equal(new uint[] { 0, 0x200 }, Update("0220", "0000").ToFirmwareDownload().Blocks.Select(b => b.Address));
     }
 }

@@ -3,6 +3,7 @@ using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using MultiSensorDevice;
 using MultiSensorSetupWizard.Assets;
+using MultiSensorSetupWizard.Models;
 using MultiSensorSetupWizard.Services;
 using MultiSensorSetupWizard.ViewModels;
 
@@ -43,8 +44,7 @@ public class ReviewTests
             }
 
             var next = main.Pages[main.Pages.IndexOf(main.CurrentPage) + 1].Activator.Activated.FirstAsync().ToTask();
-            await Task.Delay(300);
-            Assert.True(await main.NavigateNextCommand.Execute(), main.CurrentPage.PageName + main.CurrentPage.ErrorText);
+            Assert.True(await AppHarness.Next(main), main.CurrentPage.PageName + main.CurrentPage.ErrorText);
             await next;
         }
     }
@@ -58,11 +58,14 @@ public class ReviewTests
             await ToReview(main, "127.0.0.12", newAddress: "127.0.0.13", newPassword: "changed");
             var review = (ReviewViewModel)main.CurrentPage;
             Assert.Contains(review.SummaryCollection, row => row.Results!.Contains("127.0.0.13"));
+            var mask = new bool[Model.AlarmMaskWidth, Model.AlarmMaskHeight];
+            mask[8, 1] = true;
+            main.Model.ConfigurationData.AlarmMask = main.Model.ConfigurationData.PreAlarmMask = mask;
 
-            await Task.Delay(300);
-            Assert.True(await main.NavigateNextCommand.Execute(), review.ErrorText);
+            Assert.True(await AppHarness.Next(main), review.ErrorText);
 
             Assert.Equal(("changed", IPAddress.Parse("127.0.0.13"), 1), (device.Password, device.Address, device.Restarts));
+            Assert.Equal((0x80, 0x80), (device.AlarmMask[41], device.PreAlarmMask[41]));
             var saved = Assert.Single(new DeviceConfigurationsService(new IOImplementation()));
             Assert.Equal(("Gate", "127.0.0.13", "0050C200000C", "MULTISENSOR00B012", 1, 1, "MS1-1"),
                 (saved.Name, saved.IpAddress.ToString(), saved.MacAddress.ToString(), saved.MdnsName,
@@ -93,11 +96,10 @@ public class ReviewTests
             await ToReview(main, "127.0.0.16", useDhcp: true);
             var started = DateTime.UtcNow;
 
-            await Task.Delay(300);
-            Assert.True(await main.NavigateNextCommand.Execute());
+            Assert.True(await AppHarness.Next(main));
 
             Assert.InRange(DateTime.UtcNow - started, TimeSpan.Zero, TimeSpan.FromSeconds(30));
-            Assert.Equal(0, device.Configuration.sNetConf.nBitField & (int)MultiSensorSetupWizard.Models.NetworkConfigurations.DisableDhcp);
+            Assert.Equal(0, device.Configuration.sNetConf.nBitField & (int)NetworkConfigurations.DisableDhcp);
             Assert.Equal("127.0.0.16", main.Model.DeviceConfiguration!.IpAddress.ToString());
         });
     }
@@ -113,13 +115,11 @@ public class ReviewTests
             new MultiSensorSetupWizard.Communication.MultiSensorConfigurationService()
                 .ChangePassword(main.Model.ConnectionInfo!, "someone else's");
 
-            await Task.Delay(300);
-            Assert.False(await main.NavigateNextCommand.Execute());
+            Assert.False(await AppHarness.Next(main));
             Assert.Equal(Resources.ErrorAuthenticationFailed, review.ErrorText);
 
             device.Dispose();
-            await Task.Delay(300);
-            Assert.False(await main.NavigateNextCommand.Execute());
+            Assert.False(await AppHarness.Next(main));
             Assert.Equal(Resources.ErrorUpdateMultiSensorFailed, review.ErrorText);
             Assert.Same(review, main.CurrentPage);
             Assert.Empty(new DeviceConfigurationsService(new IOImplementation()));

@@ -191,8 +191,10 @@ public class SettingsPagesTests
         Assert.False(await position.NavigateNextCommand.Execute());
 
         var operation = await Open<OperationModeViewModel>(main);
+        operation.PowerDurationText = "30";
+        Assert.Equal(30, Data(main).AccessoryPowerDuration);
         operation.PowerDurationText = "-1";
         operation.PowerDurationText = "40000";
-        Assert.Equal(0, Data(main).AccessoryPowerDuration);
+        Assert.Equal(30, Data(main).AccessoryPowerDuration);
     });
 }

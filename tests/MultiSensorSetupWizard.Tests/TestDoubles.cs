@@ -27,8 +27,7 @@ public class FolderIO(string folder, string serviceVersion = "2.600") : IOWrappe
 
 public class ServiceStatusDouble : IServiceStatusService
 {
-    public List<string> Restarted { get; } = new();
     public IObservable<ServiceStatus> GetServiceStatus(string serviceName) => System.Reactive.Linq.Observable.Return(ServiceStatus.Unknown);
     public void StopService(string serviceName) { }
-    public void RestartService(string serviceName) { lock (Restarted) Restarted.Add(serviceName); }
+    public void RestartService(string serviceName) { }
 }

@@ -57,19 +57,10 @@ public class WelcomeTests
     [Fact]
     public Task AddMovesOnToDiscoveryWithTheNewDevice() => AppHarness.Run(async (_, main) =>
     {
-        var welcome = AppHarness.Page<WelcomeViewModel>(main);
-        welcome.AddDeviceInteraction.RegisterHandler(async ctx =>
-        {
-            ctx.Input.NewName = " Gate ";
-            ctx.SetOutput(await ctx.Input.AddCommand.Execute());
-        });
+        var discovery = await AppHarness.AddDevice(main);
 
-        await welcome.AddDeviceCommand.Execute();
-
-        await AppHarness.Until(() => main.CurrentPage is DiscoveryViewModel);
-        Assert.Equal("Gate", main.Model.DeviceConfiguration!.Name);
-        Assert.Equal(ConnectMode.NewDevice, main.Model.ConnectMode);
-        Assert.True(((DiscoveryViewModel)main.CurrentPage).ShowDiscovery);
+        Assert.Same(discovery, main.CurrentPage);
+        Assert.Equal(("Gate", ConnectMode.NewDevice, true), (main.Model.DeviceConfiguration!.Name, main.Model.ConnectMode, discovery.ShowDiscovery));
     });
 
     [Fact]
