@@ -25,6 +25,8 @@ public static class LoggingExtensions
         {
             exception = e;
         }
+        // A sink installed earlier is closed first, so its log file is not left open.
+        CustomLogging.Close();
         Logger.Sink = new CustomLogSink(configuration.Path, configuration.MinimumLevel, configuration.AvaloniaMinimumLevel);
         // The configuration error is logged only after the sink exists; earlier it would be
         // dropped.

@@ -57,10 +57,12 @@ public static class CustomLogging
 
     public static void Close()
     {
-        // The sink is cleared only when it is this app's sink, which leaves any other sink alone.
-        if (Logger.Sink is CustomLogSink)
+        // The sink is cleared and its file closed only when it is this app's sink, which leaves any
+        // other sink alone.
+        if (Logger.Sink is CustomLogSink sink)
         {
             Logger.Sink = null;
+            sink.Dispose();
         }
     }
 }

@@ -6,7 +6,7 @@ namespace MultiSensorSetupWizard;
 /// <summary>
 /// A class for a logger which writes to a file, falling back to trace output.
 /// </summary>
-internal class FileLoggingBase
+internal class FileLoggingBase : IDisposable
 {
 	private readonly StreamWriter? _fileWriter;
 	private readonly string _path;
@@ -28,8 +28,8 @@ internal class FileLoggingBase
 		{
 			var expanded = Environment.ExpandEnvironmentVariables(path);
 			Directory.CreateDirectory(expanded);
-			// A backslash separator is appended, so the path layout assumes Windows.
-			return expanded + '\\';
+			// The platform's separator is appended, so the file name can follow directly.
+			return expanded + Path.DirectorySeparatorChar;
 		}
 		catch (Exception e)
 		{
@@ -75,6 +75,22 @@ internal class FileLoggingBase
 		{
 			TraceProblem("Failed to open log file", e);
 			return null;
+		}
+	}
+
+	/// <summary>
+	/// Closes the log file; later lines go to trace output.
+	/// </summary>
+	public void Dispose()
+	{
+		if (_fileWriter == null)
+		{
+			return;
+		}
+
+		lock (_fileWriter)
+		{
+			_fileWriter.Dispose();
 		}
 	}
 

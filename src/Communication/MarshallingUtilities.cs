@@ -23,6 +23,25 @@ static public class ComparisonUtilities
 
         return true;
     }
+
+    /// <summary>
+    /// Hashes the elements of the arrays that a DTO's Equals compares element by element; with
+    /// the fields compared by CompareNonArrayFields, that is all its Equals compares, so equal
+    /// DTOs hash alike.
+    /// </summary>
+    static public int HashArrayElements(params System.Collections.IEnumerable[] arrays)
+    {
+        var hash = new HashCode();
+        foreach (var array in arrays)
+        {
+            foreach (var element in array)
+            {
+                hash.Add(element);
+            }
+        }
+
+        return hash.ToHashCode();
+    }
 }
 
 static public class MarshallingUtilities

@@ -91,8 +91,19 @@ public class MultiSensorMessageSender : IDisposable
         var tcpClient = new TcpClient();
 
         // Waits on the async connect so that the connection timeout can be enforced. The client is
-        // closed before throwing so its socket is not leaked.
-        if (!tcpClient.ConnectAsync(address.Host, address.Port).Wait(timeout))
+        // closed before throwing, on a timeout or a failed connect, so its socket is not leaked.
+        bool connected;
+        try
+        {
+            connected = tcpClient.ConnectAsync(address.Host, address.Port).Wait(timeout);
+        }
+        catch
+        {
+            tcpClient.Close();
+            throw;
+        }
+
+        if (!connected)
         {
             tcpClient.Close();
             throw new TimeoutException($"TcpClient.ConnectAsync timed out after {timeout.TotalSeconds}s");

@@ -32,6 +32,9 @@ public class DeviceConfigurationsService : IDeviceConfigurationsService
 
     // Real strongly typed list of our devices to spread around
     private List<DeviceConfiguration> _deviceConfigurations = [];
+
+    // Set when the file exists but could not be read or parsed, so that Save does not overwrite it
+    private Exception? _loadError;
     
     public DeviceConfigurationsService(IOWrapper io)
     {
@@ -61,6 +64,9 @@ public class DeviceConfigurationsService : IDeviceConfigurationsService
 
     public void Save()
     {
+        // A file that could not be read is kept as it is rather than replaced by the empty root.
+        if (_loadError != null)
+            throw new IOException($"Not saved, because {ConfigurationsFilePath} could not be read", _loadError);
         SaveConfigurations(_configurationsRoot);
     }
 
@@ -107,13 +113,15 @@ public class DeviceConfigurationsService : IDeviceConfigurationsService
     private static string ConfigurationsFilePath =>
         Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-            "Bellarel\\MultiSensor\\config.json");
+            "Bellarel", "MultiSensor", "config.json");
     /// <summary>
-    /// Any failure, missing file or a top-level value that is not an object yields an empty root,
-    /// so a later Save overwrites the file with just the multisensors array.
+    /// A missing file or a top-level value that is not an object yields an empty root, so a later
+    /// Save overwrites the file with just the multisensors array. A file that cannot be read or
+    /// parsed also yields an empty root, but Save then refuses to overwrite it.
     /// </summary>
     private JsonObject LoadConfigurations()
     {
+        _loadError = null;
         try
         {
             var filePath = ConfigurationsFilePath;
@@ -133,13 +141,13 @@ public class DeviceConfigurationsService : IDeviceConfigurationsService
         catch (Exception exc)
         {
             this.LogError(exc);
+            _loadError = exc;
             return new JsonObject();
         }
     }
     
     /// <summary>
-    /// Errors are logged and swallowed, so a caller cannot tell a failed write from a successful
-    /// one.
+    /// Errors are logged and rethrown, so a caller knows that the changes were not saved.
     /// </summary>
     private void SaveConfigurations(JsonObject configurations)
     {
@@ -158,6 +166,7 @@ public class DeviceConfigurationsService : IDeviceConfigurationsService
         catch (Exception exc)
         {
             this.LogError(exc);
+            throw;
         }
     }
 

@@ -42,7 +42,7 @@ public record MultiSensorCameraConfigurationDto
 
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        return ComparisonUtilities.HashArrayElements(CameraRes);
     }
 }
 

@@ -36,7 +36,7 @@ public record MultiSensorAlgorithmBarrierConfiguration
 
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        return ComparisonUtilities.HashArrayElements(SideThresh, PIRThresh);
     }
 }
 
@@ -90,7 +90,7 @@ public record MultiSensorAlgorithmCameraConfiguration
 
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        return ComparisonUtilities.HashArrayElements(BackgroundImageThreshold);
     }
 }
 
@@ -132,7 +132,7 @@ public record MultiSensorAlgorithmAccelerationConfiguration
 
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        return ComparisonUtilities.HashArrayElements(EventScoreHistTemp, EventScoreTempWeight);
     }
 }
 
@@ -159,7 +159,7 @@ public record MultiSensorAlgorithmAlarmConfiguration
 
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        return ComparisonUtilities.HashArrayElements(AccumScoreThresh);
     }
 }
 
@@ -188,7 +188,7 @@ public record MultiSensorAlgorithmPreAlarmConfiguration
 
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        return ComparisonUtilities.HashArrayElements(RadarDistThresh, PIR2Radar, Cam2BothPIR);
     }
 }
 

@@ -87,10 +87,11 @@ public record MultiSensorConfigurationDto
     }
 
     /// <summary>
-    /// Uses the base record hash, so it can differ for two instances that Equals treats as equal.
+    /// Hashes the PIR entries, which are what Equals compares beyond the helper's fields, so
+    /// instances that Equals treats as equal hash alike.
     /// </summary>
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        return ComparisonUtilities.HashArrayElements(PIRConfiguration);
     }
 }

@@ -164,12 +164,13 @@ namespace MultiSensorSetupWizard.Services
         }
 
         /// <summary>
-        /// Required alongside a custom Equals; it keeps the base record hash, so it may still
-        /// differ for two equal instances whose filter arrays are distinct objects.
+        /// Required alongside a custom Equals; it hashes the filters element by element, as Equals
+        /// compares them, so equal instances hash alike even when their filter arrays are distinct
+        /// objects.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return ComparisonUtilities.HashArrayElements(PassFilter);
         }
     }
 }

@@ -10,7 +10,7 @@ public class ServiceStatusService : IServiceStatusService
     [SupportedOSPlatform("windows")]
     public IObservable<ServiceStatus> GetServiceStatus(string serviceName)
     {
-        ServiceController serviceController;
+        ServiceController? serviceController = null;
         try
         {
             // The constructor alone doesn't verify that the service exists. Reading Status forces
@@ -22,24 +22,27 @@ public class ServiceStatusService : IServiceStatusService
         catch
         {
             // Either the sensor does not run localy or the service does not exist.
+            serviceController?.Dispose();
             return Observable.Return(ServiceStatus.Unknown);
         }
 
         // Polls once per second and emits only when the status changes. The first tick, one second
-        // after subscribing, emits the current status.
+        // after subscribing, emits the current status. The controller is released when the
+        // subscription ends.
         return Observable.Interval(TimeSpan.FromSeconds(1))
             .Select(_ =>
             {
                 serviceController.Refresh();
                 return serviceController.Status.ToServiceStatus();
             })
-            .DistinctUntilChanged();
+            .DistinctUntilChanged()
+            .Finally(serviceController.Dispose);
     }
 
     [SupportedOSPlatform("windows")]
     public void StopService(string serviceName)
     {
-        var serviceController = new ServiceController(serviceName);
+        using var serviceController = new ServiceController(serviceName);
         // Calling Stop on an already stopped service would throw, so that case is skipped. The
         // wait has no timeout.
         if (serviceController.Status != ServiceControllerStatus.Stopped)
@@ -52,15 +55,24 @@ public class ServiceStatusService : IServiceStatusService
     [SupportedOSPlatform("windows")]
     public void RestartService(string serviceName)
     {
-        var serviceController = new ServiceController(serviceName);
-        // Only a Running service is stopped first. Start is called for every other state, which
-        // throws if the service is already starting or paused.
-        if (serviceController.Status == ServiceControllerStatus.Running)
+        using var serviceController = new ServiceController(serviceName);
+        // A pending start, continue or pause is waited out first. A running or paused service is
+        // then stopped, and one already stopping is waited for, so Start always finds it stopped.
+        if (serviceController.Status is ServiceControllerStatus.StartPending or ServiceControllerStatus.ContinuePending)
         {
-            serviceController.Stop();
-            serviceController.WaitForStatus(ServiceControllerStatus.Stopped);
+            serviceController.WaitForStatus(ServiceControllerStatus.Running);
+        }
+        else if (serviceController.Status == ServiceControllerStatus.PausePending)
+        {
+            serviceController.WaitForStatus(ServiceControllerStatus.Paused);
         }
 
+        if (serviceController.Status is ServiceControllerStatus.Running or ServiceControllerStatus.Paused)
+        {
+            serviceController.Stop();
+        }
+
+        serviceController.WaitForStatus(ServiceControllerStatus.Stopped);
         serviceController.Start();
         serviceController.WaitForStatus(ServiceControllerStatus.Running);
     }

@@ -151,8 +151,17 @@ namespace MultiSensorSetupWizard.ViewModels
             else
                 _model.ConfigurationResult = ConfigurationResult.NotSuccessful;
 
-            // This runs even after partial failures, so whatever did succeed is kept.
-            _deviceConfigurationsService.Save();
+            // This runs even after partial failures, so whatever did succeed is kept. A failed
+            // save is reported like the other failures.
+            try
+            {
+                _deviceConfigurationsService.Save();
+            }
+            catch (Exception ex)
+            {
+                this.LogError(ex);
+                _model.ConfigurationResult = ConfigurationResult.NotSuccessful;
+            }
             #endregion
 
             return true;
@@ -343,9 +352,8 @@ namespace MultiSensorSetupWizard.ViewModels
             var completionSource = new TaskCompletionSource<System.Net.IPAddress>();
 
             this.LogDebug($"Scanning for new address for device: '{name}'...");
-            // The subscription is never disposed, so scanning results may keep arriving after this
-            // method returns.
-            _discoveryService
+            // The subscription is disposed on return, which ends the scan.
+            using var discovery = _discoveryService
                 .DiscoverDevices("_MultiSensorVideo._tcp.local.")
                 .Subscribe(device =>
                 {

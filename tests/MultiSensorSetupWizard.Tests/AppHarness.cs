@@ -35,9 +35,9 @@ public class AppHarness : IDisposable
         return ready.Task;
     });
 
-    private static readonly string s_deviceList = (string)typeof(DeviceConfigurationsService)
+    public static readonly string DeviceList = (string)typeof(DeviceConfigurationsService)
         .GetProperty("ConfigurationsFilePath", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!;
-    private readonly byte[]? _savedDeviceList = File.Exists(s_deviceList) ? File.ReadAllBytes(s_deviceList) : null;
+    private readonly byte[]? _savedDeviceList = File.Exists(DeviceList) ? File.ReadAllBytes(DeviceList) : null;
 
     public AppHarness() => Clear();
 
@@ -46,13 +46,16 @@ public class AppHarness : IDisposable
         Clear();
         if (_savedDeviceList != null)
         {
-            File.WriteAllBytes(s_deviceList, _savedDeviceList);
+            File.WriteAllBytes(DeviceList, _savedDeviceList);
         }
     }
 
     public static void Clear()
     {
-        File.Delete(s_deviceList);
+        if (File.Exists(DeviceList))
+        {
+            File.Delete(DeviceList);
+        }
         if (Directory.Exists("Network 1"))
         {
             Directory.Delete("Network 1", true);
@@ -76,10 +79,12 @@ public class AppHarness : IDisposable
             }
             finally
             {
-                // Radio buttons of a page left open in this hidden window would share their group with the next test's.
+                // Radio buttons of a page left open in this hidden window, or kept out of sight by the page transition,
+                // would share their group with the next test's: the window lets its content go.
                 view.ViewModel!.CurrentPage = view.ViewModel.Pages[0];
                 await Until(() => !view.GetVisualDescendants().OfType<RadioButton>().Any());
                 view.Hide();
+                view.Content = null;
             }
         });
     }

@@ -105,6 +105,32 @@ public class ReviewTests
     }
 
     [Fact]
+    public async Task ApplyKeepsADeviceListThatCouldNotBeReadAndReportsTheFailure()
+    {
+        using var device = StartDevice("127.0.0.17");
+        const string broken = "{ \"multisensors\": [ { \"name\": \"Door\" ";
+        Directory.CreateDirectory(Path.GetDirectoryName(AppHarness.DeviceList)!);
+        File.WriteAllText(AppHarness.DeviceList, broken);
+        try
+        {
+            await AppHarness.Run(async (_, main) =>
+            {
+                await ToReview(main, "127.0.0.17");
+                Assert.True(await AppHarness.Next(main));
+
+                var finish = Assert.IsType<FinishViewModel>(main.CurrentPage);
+                await AppHarness.Until(() => finish.RtspAddress != "");
+                Assert.False(finish.ConfigurationSuccess);
+                Assert.Equal(broken, File.ReadAllText(AppHarness.DeviceList));
+            });
+        }
+        finally
+        {
+            AppHarness.Clear();
+        }
+    }
+
+    [Fact]
     public async Task ApplyFailuresKeepTheReviewPage()
     {
         var device = StartDevice("127.0.0.15");

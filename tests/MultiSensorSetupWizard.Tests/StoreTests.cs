@@ -48,6 +48,10 @@ public class StoreTests : IDisposable
         Assert.Equal("Door", (string)root["multisensors"]![0]!["name"]!);
         Assert.Single(root["multisensors"]!.AsArray());
         Assert.Throws<ArgumentException>(() => service.RemoveConfiguration(new FakeDevice()));
+
+        io.RefuseWrites = true;
+        service.AddConfiguration().Name = "Lost";
+        Assert.Throws<UnauthorizedAccessException>(service.Save);
     }
 
     [Fact]

@@ -3,13 +3,14 @@ using MultiSensorSetupWizard.Services;
 
 namespace MultiSensorSetupWizard.Tests;
 
-/// <summary>Files kept in memory; no registry.</summary>
+/// <summary>Files kept in memory, or refused as a folder without write access refuses them; no registry.</summary>
 public class MemoryIO : IOWrapper
 {
     public Dictionary<string, string> Files { get; } = new();
+    public bool RefuseWrites { get; set; }
     public bool FileExists(string path) => Files.ContainsKey(path);
     public string FileRead(string path, Encoding encoding) => Files[path];
-    public void FileWrite(string path, string text, Encoding encoding) => Files[path] = text;
+    public void FileWrite(string path, string text, Encoding encoding) => Files[path] = RefuseWrites ? throw new UnauthorizedAccessException(path) : text;
     public bool TryGetFileVersion(string path, out string version) { version = ""; return false; }
     public string GetRegistryValue(string registryPath, string keyName) => "";
 }
