@@ -53,6 +53,7 @@ public partial class PlayerControlCombined : ReactiveUserControl<object>
     private bool _transitionComplete;
 
     private Task? _previousPlayerTask;
+    private int _retryCheck;
 
     public PlayerControlCombined()
     {
@@ -64,9 +65,10 @@ public partial class PlayerControlCombined : ReactiveUserControl<object>
             // not start playing.
             _transitionComplete = false;
 
-            // This subscribes to the property's class-wide change stream, so any instance's
-            // address change restarts this control once its transition is done.
+            // The property's change stream is class-wide, so only this control's own address
+            // changes restart it, once its transition is done.
             AddressProperty.Changed
+                .Where(e => e.Sender == this)
                 .Subscribe(e =>
                 {
                     if (_transitionComplete) StartVideo();
@@ -116,10 +118,15 @@ public partial class PlayerControlCombined : ReactiveUserControl<object>
 
         IsBusy = true;
 
-        _previousPlayerTask = Task.Run(action);
-        _previousPlayerTask.ContinueWith(_ =>
+        var task = _previousPlayerTask = Task.Run(action);
+        task.ContinueWith(_ =>
         {
-            Avalonia.Threading.Dispatcher.UIThread.Post(() => IsBusy = false);
+            // Only the latest task clears the flag, so a task queued after this one keeps it set.
+            Avalonia.Threading.Dispatcher.UIThread.Post(() =>
+            {
+                if (_previousPlayerTask == task)
+                    IsBusy = false;
+            });
         });
     }
 
@@ -206,17 +213,21 @@ public partial class PlayerControlCombined : ReactiveUserControl<object>
     {
         Message.Text = Assets.Resources.LoadingVideo;
         CanRetry = false;
+        var check = ++_retryCheck;
 
         Task.Run(async () =>
         {
             await Task.Delay(_retryTimeout);
-            // The frame count is read off the UI thread without locking; a restart within the
-            // timeout starts a second timer that can still post a failure.
+            // The frame count is read off the UI thread without locking.
             if (_framesRendered >= _frameMinimum)
                 return;
 
             Avalonia.Threading.Dispatcher.UIThread.Post(() =>
             {
+                // A restart within the timeout started a newer check, which alone may fail it.
+                if (check != _retryCheck)
+                    return;
+
                 Message.Text = Assets.Resources.FailedToLoadVideo;
                 CanRetry = true;
             });

@@ -78,8 +78,9 @@ namespace MultiSensorSetupWizard.ViewModels
         }
 
         /// <summary>
-        /// Stub for the designer: only Name is readable, because the dialog reads nothing else from
-        /// the device at design time; every other member throws.
+        /// Stub for the designer: only Name and NetworkManagerInstance (0, so no warning) are
+        /// readable, because the dialog reads nothing else from the device; every other member
+        /// throws.
         /// </summary>
         private sealed class DesignTimeDeviceConfiguration : Models.IDeviceConfiguration
         {
@@ -115,7 +116,7 @@ namespace MultiSensorSetupWizard.ViewModels
 
             public int NetworkManagerInstance
             {
-                get => throw new NotImplementedException();
+                get => 0;
                 set => throw new NotImplementedException();
             }
 

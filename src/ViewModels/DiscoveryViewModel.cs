@@ -286,6 +286,7 @@ namespace MultiSensorSetupWizard.ViewModels
                     {
                         this.LogError(ex);
                         DiscoveryError = Resources.Error;
+                        IsDiscoveringDevices = false;
                     },
                     () =>
                     {

@@ -255,7 +255,8 @@ namespace MultiSensorSetupWizard.ViewModels
             }
 
             // A new source is made for each run, and Cancel only reaches the most recent one.
-            // Earlier sources are replaced and not disposed here.
+            // The earlier source is disposed as it is replaced.
+            _firmwareCancellationTokenSource?.Dispose();
             _firmwareCancellationTokenSource = new();
             using (PropertyManagement.GetScopedPropertySetter(this, nameof(IsUpgradeExecuting), true))
             {
@@ -432,12 +433,12 @@ namespace MultiSensorSetupWizard.ViewModels
 
         private float GetDeviceFirmwareVersion()
         {
-            return _model!.ConfigurationData.DeviceInfo.FirmwareVersion;
+            return _model?.ConfigurationData.DeviceInfo.FirmwareVersion ?? InvalidFirmwareVersion;
         }
 
         private int GetDeviceHardwareVersion()
         {
-            return _model!.ConfigurationData.DeviceInfo.HardwareVersion;
+            return _model?.ConfigurationData.DeviceInfo.HardwareVersion ?? 0;
         }
 
         #region IDisposable

@@ -102,7 +102,7 @@ namespace MultiSensorSetupWizard.ViewModels
             UseDhcp = !_model.ConfigurationData.NetworkConfigurations.HasFlag(NetworkConfigurations.DisableDhcp);
 
             // Runs without being awaited; the displayed address may update after activation
-            // finishes, and a missing connection gives an empty host.
+            // finishes, and a missing connection gives an empty host, which is shown as it is.
             SetDhcpIpAddress(_model.ConnectionInfo?.Address.Host ?? string.Empty, _model.InitiallyDhcp);
             DoValidation();
 
@@ -150,8 +150,15 @@ namespace MultiSensorSetupWizard.ViewModels
             try
             {
                 // The raw host is shown first so the field keeps it if lookup returns no
+                // addresses. An empty host is not looked up, as that gives this computer's
                 // addresses.
                 DhcpIpAddress = host;
+                DhcpIpAddressError = string.Empty;
+                if (string.IsNullOrEmpty(host))
+                {
+                    return;
+                }
+
                 var addresses = await Dns.GetHostAddressesAsync(host);
                 if (addresses.Length < 1)
                 {

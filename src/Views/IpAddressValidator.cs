@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using System.Net;
 
@@ -8,14 +9,17 @@ namespace MultiSensorSetupWizard.Views
         public static bool IsValidIpAddress(string ipAddress, out IPAddress value)
         {
             // Requires exactly four dot-separated parts, so shorthand forms TryParse would accept,
-            // like "10.1", are rejected.
-            if (ipAddress.Split('.').Length != 4)
+            // like "10.1", are rejected. Each part is read as the decimal number typed, where
+            // IPAddress.TryParse would read "010" as octal.
+            var parts = ipAddress.Split('.');
+            if (parts.Length != 4 || !parts.All(p => byte.TryParse(p, NumberStyles.None, CultureInfo.InvariantCulture, out _)))
             {
                 value = null;
                 return false;
             }
 
-            return IPAddress.TryParse(ipAddress, out value);
+            value = new IPAddress(parts.Select(p => byte.Parse(p, CultureInfo.InvariantCulture)).ToArray());
+            return true;
         }
 
         public static bool IsValidPartialIpAddress(string partialIpAddress)

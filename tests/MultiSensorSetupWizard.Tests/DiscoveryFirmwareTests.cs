@@ -73,6 +73,31 @@ public class DiscoveryFirmwareTests : IDisposable
     }
 
     [Fact]
+    public Task AFailedScanLetsTheNextVisitScanAgain() => AppHarness.Run(async (_, _) =>
+    {
+        var scans = new FailingDiscovery();
+        var configuration = new ConfigurationBuilder().Build();
+        var io = new MemoryIO();
+        var discovery = new DiscoveryViewModel(new Model(), configuration, new DeviceConfigurationsService(io),
+            new MultiSensorConfigurationService(), new NetworkManagerConfigurationService(new ServiceStatusDouble(), io), scans);
+        await AppHarness.Until(() => discovery.DiscoveryError == Resources.Error);
+
+        discovery.Activator.Activate().Dispose();
+        Assert.Equal(2, scans.Count);
+    });
+
+    private sealed class FailingDiscovery : IDiscoveryService
+    {
+        public int Count { get; private set; }
+
+        public IObservable<DiscoveredDevice> DiscoverDevices(string protocol)
+        {
+            Count++;
+            return Observable.Throw<DiscoveredDevice>(new System.Net.Sockets.SocketException());
+        }
+    }
+
+    [Fact]
     public async Task ConnectErrorsKeepTheDiscoveryPage()
     {
         Start("127.0.0.25");
@@ -153,5 +178,9 @@ public class DiscoveryFirmwareTests : IDisposable
         Assert.Equal(State.Ok, StateFor(1.10f));
         Assert.Equal(State.SetupWizardUpdateRequired, StateFor(2.00f));
         Assert.Equal(State.Ok, StateFor(1.00f, disable: true));
+
+        var none = new ConfigurationBuilder().Build();
+        var withoutModel = new FirmwareViewModel(null, none, new MultiSensorConfigurationService(), new FirmwareManager(none), new MultiSensorConfigurationService());
+        Assert.Equal(("0.00", false), (withoutModel.FirmwareVersion, withoutModel.CanNavigateNext));
     }
 }

@@ -61,13 +61,13 @@ public class SettingsPagesTests
         Assert.False(page.UseDhcp);
         Assert.Equal("127.0.0.40", page.IpAddress);
 
-        page.IpAddress = "127.0.0.41";
+        page.IpAddress = "127.000.000.041";
         page.Gateway = "127.0.0.254";
         Assert.True(await main.NavigateNextCommand.Execute());
         Assert.Equal(IPAddress.Parse("127.0.0.41"), Data(main).IpAddress);
         Assert.Equal(IPAddress.Parse("127.0.0.254"), Data(main).Gateway);
         Assert.Equal(NetworkConfigurations.DisableDhcp, Data(main).NetworkConfigurations);
-        Assert.Contains("IP Address=127.0.0.41", Rows(page));
+        Assert.Contains("IP Address=127.000.000.041", Rows(page));
 
         page.UseDhcp = true;
         Assert.True(await page.NavigateNextCommand.Execute());
@@ -114,26 +114,51 @@ public class SettingsPagesTests
         Assert.Contains("Location=11ft / 3.35m", Rows(page));
     });
 
+    private static async Task<WarpedGridControl> Grid(MainView view)
+    {
+        await AppHarness.Until(() => view.GetVisualDescendants().OfType<WarpedGridControl>().Any(g => g.Children.Count > 0));
+        return view.GetVisualDescendants().OfType<WarpedGridControl>().Single();
+    }
+
     [Fact]
     public Task AlarmZonesShowTheDeviceMasksAndWriteThemBack() => Run(45, async (view, main) =>
     {
         var page = await Open<AlarmZonesViewModel>(main);
         Assert.Equal("tcp://127.0.0.45:10009", page.VideoAddress);
-        await AppHarness.Until(() => view.GetVisualDescendants().OfType<WarpedGridControl>().Any(g => g.Children.Count > 0));
+        var grid = await Grid(view);
+        // A cell with both masks shows a band of each colour across its width.
+        var both = grid.Children.OfType<Avalonia.Controls.Shapes.Path>().Select(p => p.Fill).OfType<Avalonia.Media.LinearGradientBrush>().First();
+        Assert.Equal(Avalonia.RelativeUnit.Relative, both.EndPoint.Unit);
 
-        Assert.True(await main.NavigateNextCommand.Execute());
+        Assert.True(await AppHarness.Next(main));
         var alarm = Data(main).AlarmMask;
         var preAlarm = Data(main).PreAlarmMask;
         Assert.True(alarm[160, 220]);
         Assert.False(alarm[160, 130]);
         Assert.True(preAlarm[160, 130]);
-        Assert.False(preAlarm[160, 220]);
-    }, device =>
+        Assert.True(preAlarm[160, 220]);
+    }, FillMasks);
+
+    [Fact]
+    public Task AlarmZonesTakeAPreAlarmMaskImportedInAlarmMode() => Run(49, async (view, main) =>
     {
-        // Alarm on the rows of the bottom cells, pre-alarm on those of the middle ones.
+        await Open<AlarmZonesViewModel>(main);
+        var grid = await Grid(view);
+        grid.Alarm = true;
+        // Alarm mode paints only the bottom cells; the imported pre-alarm mask reaches the others too.
+        await grid.ImportPreAlarmMaskCommand.Execute(new bool[Model.AlarmMaskWidth, Model.AlarmMaskHeight]);
+
+        Assert.True(await AppHarness.Next(main));
+        Assert.False(Data(main).PreAlarmMask[160, 130]);
+        Assert.True(Data(main).AlarmMask[160, 220]);
+    }, FillMasks);
+
+    /// <summary>Alarm on the rows of the bottom cells, pre-alarm on those of the middle and bottom ones.</summary>
+    private static void FillMasks(Device device)
+    {
         Array.Fill(device.AlarmMask, (byte)0xFF, 200 * 40, 40 * 40);
-        Array.Fill(device.PreAlarmMask, (byte)0xFF, 100 * 40, 60 * 40);
-    });
+        Array.Fill(device.PreAlarmMask, (byte)0xFF, 100 * 40, 140 * 40);
+    }
 
     [Fact]
     public Task RelayConfigurationWritesTheTriggersAndContact() => Run(46, async (_, main) =>
