@@ -25,9 +25,8 @@ static public class ComparisonUtilities
     }
 
     /// <summary>
-    /// Hashes the elements of the arrays that a DTO's Equals compares element by element; with
-    /// the fields compared by CompareNonArrayFields, that is all its Equals compares, so equal
-    /// DTOs hash alike.
+    /// Hashes the elements of the arrays that a DTO's Equals compares element by element. DTOs
+    /// that Equals treats as equal hold equal elements, so they hash alike.
     /// </summary>
     static public int HashArrayElements(params System.Collections.IEnumerable[] arrays)
     {
