@@ -10,7 +10,7 @@ namespace MultiSensorSetupWizard.Communication;
 #region Message Types
 public enum MessageReturnCode : uint
 {
-    PasswordChangeSucess = 0x01,
+    PasswordChangeSuccess = 0x01,
     PasswordChangeFailure = 0x02,
 }
 

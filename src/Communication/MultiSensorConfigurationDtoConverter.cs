@@ -23,7 +23,7 @@ namespace MultiSensorSetupWizard.Communication
             return new MultiSensorConfigurationDto
             {
                 SerialNumber = cfg.nSerialNum,
-                Desecription = MessageHelper.FromStringBytes(cfg.szDesc),
+                Description = MessageHelper.FromStringBytes(cfg.szDesc),
                 NodeAddress = cfg.nNodeAddress,
                 Latitude = cfg.fLat,
                 Longitude = cfg.fLong,
@@ -38,7 +38,7 @@ namespace MultiSensorSetupWizard.Communication
                 RadarConfiguration = ToMultiSensorRadarConfigurationDto(cfg.sRADARConf),
                 PIRConfiguration = cfg.sPIRConf.Select(ToMultiSensorPIRConfigurationDto).ToArray(),
                 CameraConfiguration = ToMultiSensorCameraConfigurationDto(cfg.sCamConf),
-                MemsConfiguration = ToMultiSensoMemsConfigurationDto(cfg.sMemsConf),
+                MemsConfiguration = ToMultiSensorMemsConfigurationDto(cfg.sMemsConf),
                 WarningMask = cfg.nWarningMask,
                 AlarmMask = cfg.nAlarmMask,
                 PowerCtrl = cfg.nPowerCtrl,
@@ -174,11 +174,7 @@ namespace MultiSensorSetupWizard.Communication
             };
         }
 
-        /// <summary>
-        /// The method name is spelled ToMultiSensoMemsConfigurationDto. Callers must use it exactly
-        /// as written.
-        /// </summary>
-        private static MultiSensorMemsConfigurationDto ToMultiSensoMemsConfigurationDto(MS_MEMSCONF cfg)
+        private static MultiSensorMemsConfigurationDto ToMultiSensorMemsConfigurationDto(MS_MEMSCONF cfg)
         {
             return new MultiSensorMemsConfigurationDto
             {
@@ -359,7 +355,7 @@ namespace MultiSensorSetupWizard.Communication
             {
                 nPassword = MessageHelper.ToStringBytes(password, 64),
                 nSerialNum = cfg.SerialNumber,
-                szDesc = MessageHelper.ToStringBytes(cfg.Desecription, 256),
+                szDesc = MessageHelper.ToStringBytes(cfg.Description, 256),
                 nNodeAddress = cfg.NodeAddress,
                 fLat = cfg.Latitude,
                 fLong = cfg.Longitude,

@@ -40,7 +40,7 @@ public class MultiSensorConfigurationService : IMultiSensorConfigurationService,
         // A single change-password message replaces the password without rewriting the whole
         // configuration. Only a return code of 1 counts as success.
         var multiSensorReturn = SendMessage<MS_ChangePassword_Return>(connectionInfo.Address, multiSensorMessage, connectionInfo.Timeout, MessageType.ChangePassword);
-        if (multiSensorReturn.ReturnCode != 1)
+        if (multiSensorReturn.ReturnCode != (uint)MessageReturnCode.PasswordChangeSuccess)
         {
             throw new InvalidOperationException("Password could not be saved.");
         }
@@ -158,11 +158,11 @@ public class MultiSensorConfigurationService : IMultiSensorConfigurationService,
                 MessageType.Firmware, 10);
             // Each block must be acknowledged with subtype 1 and an echo of its own address.
             // Anything else aborts the whole download.
-            if (response.Subtype != 1 ||
+            if (response.Subtype != (int)MessageSubtype.DownloadFirmwareAndErase ||
                 response.Address != firmwareBlock.Address)
             {
                 throw new InvalidOperationException(
-                    $"Firmware download rejected. Expected Subtype={1}, Address={firmwareBlock.Address}; " +
+                    $"Firmware download rejected. Expected Subtype={(int)MessageSubtype.DownloadFirmwareAndErase}, Address={firmwareBlock.Address}; " +
                     $"received Subtype={response.Subtype}, Address={response.Address}");
             }
 

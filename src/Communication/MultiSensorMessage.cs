@@ -23,26 +23,26 @@ namespace MultiSensorSetupWizard.Communication
 
         public static string FromStringBytes(byte[] data)
         {
-            string PasswordPacket = s_passwordEncoding.GetString(data);
+            string text = s_passwordEncoding.GetString(data);
 
             // Fixed-length fields are zero-padded, so the text ends at the first NUL; with no NUL
             // the whole buffer is returned.
-            int nullIndex = PasswordPacket.IndexOf('\0');
+            int nullIndex = text.IndexOf('\0');
 
             if (nullIndex != -1)
-                return PasswordPacket.Substring(0, nullIndex);
+                return text.Substring(0, nullIndex);
             else
-                return PasswordPacket;
+                return text;
         }
 
         public static byte[] ToStringBytes(string data, int length)
         {
-            byte[] passwordBuffer = new byte[length];
+            byte[] buffer = new byte[length];
             // Characters beyond the buffer length make GetBytes throw rather than truncate;
             // shorter strings leave the remaining bytes zero, which acts as the terminator that
             // FromStringBytes looks for.
-            s_passwordEncoding.GetBytes(data, passwordBuffer);
-            return passwordBuffer;
+            s_passwordEncoding.GetBytes(data, buffer);
+            return buffer;
         }
 
         public static MultiSensorMessage CreateDownloadFirmwareMessage(uint address, byte[] data)
@@ -137,8 +137,8 @@ namespace MultiSensorSetupWizard.Communication
         {
             // The mask must be exactly 9600 bytes, although the exception message says "must not
             // equal".
-            if (maskingData.Length != 9600)
-                throw new ArgumentOutOfRangeException(nameof(maskingData), $"{nameof(maskingData)} must not equal {9600} bytes.");
+            if (maskingData.Length != MS_SetMaskingConfiguration.LEN_MASKING_DATA)
+                throw new ArgumentOutOfRangeException(nameof(maskingData), $"{nameof(maskingData)} must not equal {MS_SetMaskingConfiguration.LEN_MASKING_DATA} bytes.");
 
             MS_SetMaskingConfiguration message = new MS_SetMaskingConfiguration
             {
@@ -222,10 +222,10 @@ namespace MultiSensorSetupWizard.Communication
             // for int fields and a 128-byte payload that is 4 + 4 + 128 = 136.
             int length = Marshal.SizeOf(header.MSG_Type) + Marshal.SizeOf(header.MSG_Ver) + payload.Length;
 
-            header.STX = (ushort)0x34E0;
+            header.STX = 0x34E0;
             header.LEN = length;
             header.MSG_Type = (int)messageType;
-            header.MSG_Ver = (int)0;
+            header.MSG_Ver = 0;
 
             using (var stream = new MemoryStream())
             {

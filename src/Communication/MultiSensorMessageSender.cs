@@ -38,8 +38,7 @@ public class MultiSensorMessageSender : IDisposable
         int maxLookahead = MaxLookahead)
         where TReturn : struct
     {
-        var payload = multiSensorMessage.Payload;
-        _stream.Write(payload);
+        _stream.Write(multiSensorMessage.Payload);
 
         return ReadNextMessage<TReturn>(_stream, expectedMessageReturnType, maxLookahead);
     }

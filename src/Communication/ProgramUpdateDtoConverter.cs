@@ -122,7 +122,7 @@ public static class ProgramUpdateDtoConverter
     private static string[] Wordify(string dataLine)
     {
         var list = new List<string>(dataLine.Length / NumHexDigitsPerWord);
-        for (var index = 0; index < dataLine.Length; index += 4)
+        for (var index = 0; index < dataLine.Length; index += NumHexDigitsPerWord)
         {
             list.Add(Endify(dataLine.Substring(index, NumHexDigitsPerWord)));
         }

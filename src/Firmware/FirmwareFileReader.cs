@@ -126,10 +126,9 @@ public sealed class FirmwareFileReader
             var startOfEnd = value.IndexOf(spliceEnd, startOfStart + spliceStart.Length, StringComparison.InvariantCulture);
             if (startOfEnd != -1)
             {
-                // This is the span length measured from startOfStart, not an absolute index.
-                var endOfEnd = (startOfEnd - startOfStart) + spliceEnd.Length;
-                var firstPart = value.Substring(startOfStart, endOfEnd);
-                return (value.AsSpan(0, startOfStart).ToString() + value.AsSpan(startOfStart + endOfEnd).ToString(), firstPart);
+                var spanLength = (startOfEnd - startOfStart) + spliceEnd.Length;
+                var span = value.Substring(startOfStart, spanLength);
+                return (value.AsSpan(0, startOfStart).ToString() + value.AsSpan(startOfStart + spanLength).ToString(), span);
             }
         }
 

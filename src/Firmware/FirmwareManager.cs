@@ -50,8 +50,7 @@ public class FirmwareManager : IFirmwareManagerService
     private static Stream GetIncludedFirmwareFileStream()
     {
         // The name must match the embedded resource's namespace path exactly, or loading throws.
-        var reader = typeof(FirmwareManager)?.Assembly?.GetManifestResourceStream(IncludedFirmwareResourceName) ?? throw new FileNotFoundException($"Expected firmware resource {IncludedFirmwareResourceName} not found.");
-        return reader;
+        return typeof(FirmwareManager)?.Assembly?.GetManifestResourceStream(IncludedFirmwareResourceName) ?? throw new FileNotFoundException($"Expected firmware resource {IncludedFirmwareResourceName} not found.");
     }
 
     /// <summary>

@@ -36,9 +36,9 @@ public class FirmwareDownload
             throw new ArgumentException($"Unexpected data length of {data.Length}; {dataLen} expected", nameof(data));
         }
 
-        if (data.Length % 512 != 0)
+        if (data.Length % MS_DownloadFirmware.LEN_PAYLOAD != 0)
         {
-            throw new ArgumentException($"Data length should be multiple of {512}", nameof(data));
+            throw new ArgumentException($"Data length should be multiple of {MS_DownloadFirmware.LEN_PAYLOAD}", nameof(data));
         }
 
         StartAddress = startAddress;
@@ -59,8 +59,8 @@ public class FirmwareDownload
     {
         // Block n starts at startAddress + n * 512. For example, a start of 0x8000 gives the third
         // block 0x8400. Every chunk is a full 512 bytes because the constructor checks the length.
-        return data.Chunk(512)
-            .Select((x, index) => new FirmwareBlockDto((uint)(startAddress + (index * 512)), x))
+        return data.Chunk(MS_DownloadFirmware.LEN_PAYLOAD)
+            .Select((x, index) => new FirmwareBlockDto((uint)(startAddress + (index * MS_DownloadFirmware.LEN_PAYLOAD)), x))
             .ToArray();
     }
 }

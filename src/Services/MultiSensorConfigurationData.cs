@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.NetworkInformation;
+using MultiSensorSetupWizard.Communication;
 using MultiSensorSetupWizard.Models;
 
 namespace MultiSensorSetupWizard.Services;
@@ -14,7 +15,7 @@ public class MultiSensorConfigurationData : IConfigurationData
         Password = password;
     }
 
-    public string Name => Dto.Desecription;
+    public string Name => Dto.Description;
 
     public string SerialNumber => Dto.SerialNumber.ToString("X", System.Globalization.CultureInfo.InvariantCulture);
 
@@ -139,14 +140,14 @@ public class MultiSensorConfigurationData : IConfigurationData
         // Indexed [column, row], that is [x, y], not [row, column].
         var mask = new bool[WIDTH, HEIGHT];
 
-        if (data.Length != 9600)
+        if (data.Length != MS_SetMaskingConfiguration.LEN_MASKING_DATA)
         {
-            CustomLogging.LogError($"Unexpected mask data size: {data.Length} bytes. Expected: {9600} bytes.");
+            CustomLogging.LogError($"Unexpected mask data size: {data.Length} bytes. Expected: {MS_SetMaskingConfiguration.LEN_MASKING_DATA} bytes.");
             // A wrong buffer size gives an all-false mask instead of an exception.
             return mask;
         }
 
-        for (var i = 0; i < 9600; i++)
+        for (var i = 0; i < MS_SetMaskingConfiguration.LEN_MASKING_DATA; i++)
         {
             // Each byte covers 8 columns, with the most significant bit leftmost. For example, i =
             // 41 gives row 1 and columns 8 to 15, and bit 0x80 is column 8.
@@ -179,9 +180,9 @@ public class MultiSensorConfigurationData : IConfigurationData
         const int WIDTH = 320;
         const int HEIGHT = 240;
 
-        if (data.Length != 9600)
+        if (data.Length != MS_SetMaskingConfiguration.LEN_MASKING_DATA)
         {
-            CustomLogging.LogError($"Unexpected mask data size: {data.Length} bytes. Expected: {9600} bytes.");
+            CustomLogging.LogError($"Unexpected mask data size: {data.Length} bytes. Expected: {MS_SetMaskingConfiguration.LEN_MASKING_DATA} bytes.");
             return;
         }
 
@@ -192,7 +193,7 @@ public class MultiSensorConfigurationData : IConfigurationData
             return;
         }
 
-        for (var i = 0; i < 9600; i++)
+        for (var i = 0; i < MS_SetMaskingConfiguration.LEN_MASKING_DATA; i++)
         {
             var col = i % 40 * 8;
             var row = i / 40;
@@ -261,7 +262,7 @@ public class MultiSensorConfigurationData : IConfigurationData
     {
         // Bits 3 to 5 (mask 56) hold the power mode, also unshifted, so the enum values are
         // multiples of 8 up to 56.
-        get => (PowerMode)(byte)(Dto.PowerCtrl & 56);
+        get => (PowerMode)(Dto.PowerCtrl & 56);
         set => Dto.PowerCtrl = (short)((Dto.PowerCtrl & ~56) | (byte)value);
     }
 

@@ -9,7 +9,7 @@ public record MultiSensorConfigurationDto
 {
     public long SerialNumber { get; set; }
 
-    public string Desecription { get; set; } = "";
+    public string Description { get; set; } = "";
 
     public int NodeAddress { get; set; }
 
@@ -38,7 +38,7 @@ public record MultiSensorConfigurationDto
     /// <summary>
     /// Starts as two null slots, so PIR entries must be filled in before they are read.
     /// </summary>
-    public MultiSensorPIRConfigurationDto[] PIRConfiguration { get; set; } = new MultiSensorPIRConfigurationDto[2];
+    public MultiSensorPIRConfigurationDto[] PIRConfiguration { get; set; } = new MultiSensorPIRConfigurationDto[MS_CFIG.LEN_PIR_CONF];
 
     public MultiSensorCameraConfigurationDto CameraConfiguration { get; set; } = new();
 
@@ -66,9 +66,9 @@ public record MultiSensorConfigurationDto
     /// Packed mask, one bit per cell: 9600 bytes are 240 rows of 40 bytes, which is 320 columns at
     /// 8 bits per byte.
     /// </summary>
-    public byte[] PreAlarmMaskData { get; set; } = new byte[9600];
+    public byte[] PreAlarmMaskData { get; set; } = new byte[MS_SetMaskingConfiguration.LEN_MASKING_DATA];
 
-    public byte[] AlarmMaskData { get; set; } = new byte[9600];
+    public byte[] AlarmMaskData { get; set; } = new byte[MS_SetMaskingConfiguration.LEN_MASKING_DATA];
 
     public MultiSensorDeviceInfo DeviceInfo { get; set; } = new();
 

@@ -138,7 +138,7 @@ namespace MultiSensorSetupWizard.Services
         {
             // Both zone filter slots start null, so the array has two entries before any filter
             // has been read or assigned.
-            _PassFilter = new MultiSensorRadarPassFilterConfigurationDto[2];
+            _PassFilter = new MultiSensorRadarPassFilterConfigurationDto[MS_RADARCONF.LEN_PASS_FILTER];
 
         }
 

@@ -93,7 +93,7 @@ public sealed class Device : IDisposable
         var dto = new MultiSensorConfigurationDto
         {
             SerialNumber = long.TryParse(description.Replace("MULTISENSOR", ""), System.Globalization.NumberStyles.HexNumber, null, out var serial) ? serial : 0,
-            Desecription = description,
+            Description = description,
             NetworkConfiguration = new MultiSensorNetworkConfigurationDto
             {
                 IPAddress = address,
@@ -234,7 +234,7 @@ public sealed class Device : IDisposable
     {
         var payload = message.Payload;
         var subtype = payload.Length >= 4 ? (MessageSubtype)BitConverter.ToUInt32(payload) : MessageSubtype.None;
-        switch ((MessageType)(uint)message.Header.MSG_Type)
+        switch ((MessageType)message.Header.MSG_Type)
         {
             case MessageType.RequestReadConfiguration when subtype is MessageSubtype.ReadAlarmMaskConfiguration or MessageSubtype.ReadPreAlarmMaskConfiguration:
                 var read = payload.ToStruct<MS_ReadMaskingConfiguration>();
@@ -279,7 +279,7 @@ public sealed class Device : IDisposable
 
                 return Reply(MessageType.ChangePassword, new MS_ChangePassword_Return
                 {
-                    ReturnCode = (uint)(changed ? MessageReturnCode.PasswordChangeSucess : MessageReturnCode.PasswordChangeFailure)
+                    ReturnCode = (uint)(changed ? MessageReturnCode.PasswordChangeSuccess : MessageReturnCode.PasswordChangeFailure)
                 });
 
             case MessageType.RequestDeviceInfo:

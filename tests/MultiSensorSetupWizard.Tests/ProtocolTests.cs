@@ -42,7 +42,7 @@ public class ProtocolTests
         var bytes = MultiSensorConfigurationDtoConverter.ToMS_CFIG("pw", Sample.Dto()).ToBytes();
         var dto = MultiSensorConfigurationDtoConverter.ToMultiSensorConfigurationDto(bytes.ToStruct<MS_CFIG>());
 
-        Assert.Equal("MULTISENSOR0012AB", dto.Desecription);
+        Assert.Equal("MULTISENSOR0012AB", dto.Description);
         Assert.Equal(IPAddress.Parse("127.0.0.1"), dto.NetworkConfiguration.IPAddress);
         Assert.Equal(IPAddress.Parse("255.0.0.0"), dto.NetworkConfiguration.Subnet);
         Assert.Equal(IPAddress.Parse("127.0.0.254"), dto.NetworkConfiguration.Gateway);

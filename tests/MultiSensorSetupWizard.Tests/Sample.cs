@@ -10,7 +10,7 @@ public static class Sample
     public static MultiSensorConfigurationDto Dto() => new()
     {
         SerialNumber = 0x0012AB,
-        Desecription = "MULTISENSOR0012AB",
+        Description = "MULTISENSOR0012AB",
         MountHeight = 2,
         Pitch = 12.5f,
         NetworkConfiguration = new MultiSensorNetworkConfigurationDto
