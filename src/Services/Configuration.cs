@@ -88,14 +88,14 @@ namespace MultiSensorSetupWizard.Services
 
         public static GStreamerConfiguration GetGStreamerConfiguration(this IConfiguration config)
         {
-            var config2 = config.Get<GStreamerConfiguration>(GStreamerConfiguration.Section);
+            var gstreamerConfiguration = config.Get<GStreamerConfiguration>(GStreamerConfiguration.Section);
             // If USERNAME is unset, user is null and Replace removes the placeholder instead of
             // leaving it; for example "C:\Users\%USERNAME%\gst" becomes "C:\Users\\gst".
             var user = Environment.GetEnvironmentVariable("USERNAME");
-            config2.GStreamerPath = config2.GStreamerPath.Replace("%USERNAME%", user);
-            config2.PluginsPath = config2.PluginsPath.Replace("%USERNAME%", user);
-            config2.RegistryPath = config2.RegistryPath.Replace("%USERNAME%", user);
-            return config2;
+            gstreamerConfiguration.GStreamerPath = gstreamerConfiguration.GStreamerPath.Replace("%USERNAME%", user);
+            gstreamerConfiguration.PluginsPath = gstreamerConfiguration.PluginsPath.Replace("%USERNAME%", user);
+            gstreamerConfiguration.RegistryPath = gstreamerConfiguration.RegistryPath.Replace("%USERNAME%", user);
+            return gstreamerConfiguration;
         }
 
         #endregion

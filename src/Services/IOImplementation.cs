@@ -25,7 +25,7 @@ namespace MultiSensorSetupWizard.Services
             try
             {
                 var nmServiceExeVersionInfo = FileVersionInfo.GetVersionInfo(path);
-                version = ConvertFileVersion(nmServiceExeVersionInfo.FileVersion?.ToString());
+                version = ConvertFileVersion(nmServiceExeVersionInfo.FileVersion);
             }
             catch 
             {

@@ -4,7 +4,7 @@ using System.Text;
 namespace MultiSensorSetupWizard.Services
 {
     /// <summary>
-    /// Wrapper for O** services.
+    /// Wrapper for IO services.
     /// </summary>
     public interface IOWrapper
     {

@@ -177,9 +177,9 @@ namespace MultiSensorSetupWizard.Services
 
                 // Instance ids are 1-based and match the "Network n" folder number. Gaps are
                 // allowed, and files that fail to parse are skipped.
-                for (int configFile = 1; configFile <= MaxNetworkManagerServices; configFile++)
+                for (int instanceId = 1; instanceId <= MaxNetworkManagerServices; instanceId++)
                 {
-                    var configPath = GetConfigXMLPath(configFile);
+                    var configPath = GetConfigXMLPath(instanceId);
 
                     if (_io.FileExists(configPath))
                     {
@@ -187,7 +187,7 @@ namespace MultiSensorSetupWizard.Services
                         NetworkManagerConfigModel? config = Deserialize(xml);
                         if (config != null)
                         {
-                            configs.Add(new(configFile, config));
+                            configs.Add(new(instanceId, config));
                         }
                     }
                 }
@@ -309,10 +309,10 @@ namespace MultiSensorSetupWizard.Services
             return _nmServiceVersion >= MinimumSupportedVersion ? NetworkManagerInstallationStatus.Installed : NetworkManagerInstallationStatus.VersionNotSupported;
         }
 
-        private string GetConfigXMLPath(int netService)
+        private string GetConfigXMLPath(int instanceId)
         {
             // For example, instance 2 gives "<installation folder>\Network 2\NM.xml".
-            return Path.Combine(Path.Combine(_installationFolder, $"{ConfigFolderPrefix} {netService}"), ConfigFileName);
+            return Path.Combine(Path.Combine(_installationFolder, $"{ConfigFolderPrefix} {instanceId}"), ConfigFileName);
         }
 
         private NetworkManagerConfiguration? GetMultiSensorNetworkManager(IDeviceConfiguration config, string originalIP)
