@@ -94,7 +94,7 @@ namespace MultiSensorSetupWizard.ViewModels
             try
             {
                 // Masks are always read back at 320x240, whatever size the view is drawn at.
-                var size = new Size(320, 240);
+                var size = new Size(Model.AlarmMaskWidth, Model.AlarmMaskHeight);
 
                 if (RetrieveAlarmMaskCommand == null)
                     throw new InvalidOperationException("RetrieveAlarmMaskCommand missing");

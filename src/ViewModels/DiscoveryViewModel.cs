@@ -279,7 +279,7 @@ namespace MultiSensorSetupWizard.ViewModels
             DiscoveryError = string.Empty;
 
             _discoveryService
-                .DiscoverDevices("_MultiSensorNMS._tcp.local.")
+                .DiscoverDevices(IDiscoveryService.ConfigurationProtocol)
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Subscribe(DiscoveredDevice,
                     ex =>

@@ -209,11 +209,11 @@ namespace MultiSensorSetupWizard.ViewModels
 
             using (PropertyManagement.GetScopedPropertySetter(this, nameof(StatusText), StatusConnecting))
             {
-                var downTime = DateTime.Now.Add(totalTimeToWait);
+                var deadline = DateTime.Now.Add(totalTimeToWait);
                 // Keeps retrying a full configuration load until one succeeds, the deadline passes
                 // or cancellation is requested. With the default 2 s pause and a 30 s budget, that
                 // is roughly 15 attempts.
-                while (DateTime.Now < downTime && !cancellationToken.IsCancellationRequested)
+                while (DateTime.Now < deadline && !cancellationToken.IsCancellationRequested)
                 {
                     try
                     {

@@ -105,10 +105,10 @@ namespace MultiSensorSetupWizard.ViewModels
             // Parsing uses the current culture, matching how the values were formatted on load.
             // There is no range check, so any float is accepted. On failure the model keeps its
             // last valid value.
-            if (float.TryParse(text, out var tilt))
+            if (float.TryParse(text, out var value))
             {
                 errorText = default;
-                onSuccess?.Invoke(tilt);
+                onSuccess?.Invoke(value);
             }
             setError?.Invoke(errorText);
         }

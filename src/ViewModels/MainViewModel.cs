@@ -81,14 +81,14 @@ namespace MultiSensorSetupWizard.ViewModels {
         /// Reads NextPage and CurrentPage's command when called, so the target is the page after
         /// whichever page is current at that moment.
         /// </summary>
-        private IObservable<bool> NavigateNext(bool debouce) => Navigate(NextPage, CurrentPage.NavigateNextCommand, debouce);
+        private IObservable<bool> NavigateNext(bool debounce) => Navigate(NextPage, CurrentPage.NavigateNextCommand, debounce);
 
         public ReactiveCommand<Unit, bool> NavigatePreviousCommand { get; }
-        private IObservable<bool> NavigatePrevious(bool debouce) => Navigate(PreviousPage, CurrentPage.NavigatePreviousCommand, debouce);
+        private IObservable<bool> NavigatePrevious(bool debounce) => Navigate(PreviousPage, CurrentPage.NavigatePreviousCommand, debounce);
 
-        private IObservable<bool> Navigate(PageViewModelBase? toPage, ReactiveCommand<Unit, bool> navigateCommand, bool debouce) {
+        private IObservable<bool> Navigate(PageViewModelBase? toPage, ReactiveCommand<Unit, bool> navigateCommand, bool debounce) {
             return Observable.StartAsync(async () => {
-                if (debouce) {
+                if (debounce) {
                     // Drops the request when the previous navigation ended under 250 ms ago.
                     if (CheckDebounce()) {
                         return false;
@@ -124,9 +124,9 @@ namespace MultiSensorSetupWizard.ViewModels {
         /// Runs the last page's next command and, on success, goes back to the first page so
         /// another device can be set up.
         /// </summary>
-        private IObservable<bool> NavigateFinish(bool debouce) {
+        private IObservable<bool> NavigateFinish(bool debounce) {
             return Observable.StartAsync(async () => {
-                if (debouce) {
+                if (debounce) {
                     if (CheckDebounce()) {
                         return false;
                     }
@@ -207,8 +207,8 @@ namespace MultiSensorSetupWizard.ViewModels {
 
             // A button is enabled only when the page allows it, it is visible, and nothing is
             // busy.
-            IObservable<bool> CanNavigate(Expression<Func<MainViewModel, bool>> canNavigate, IObservable<bool> visible) => this.WhenAnyValue(canNavigate).CombineLatest(visible, (can, e) => {
-                return can & e;
+            IObservable<bool> CanNavigate(Expression<Func<MainViewModel, bool>> canNavigate, IObservable<bool> visible) => this.WhenAnyValue(canNavigate).CombineLatest(visible, (can, isVisible) => {
+                return can & isVisible;
             }).CombineLatest(IsBusy, (can, busy) => can && busy == false).DistinctUntilChanged();
 
             var canNavigateNext = CanNavigate(x => x.CurrentPage.CanNavigateNext, IsNavigateNextVisible);

@@ -89,7 +89,7 @@ namespace MultiSensorSetupWizard.ViewModels
         public NetworkingViewModel(Model model)
         {
             _model = model;
-            this.WhenActivated((Action<CompositeDisposable>)OnActivation);
+            this.WhenActivated(OnActivation);
         }
 
         private void OnActivation(CompositeDisposable disposables)
@@ -270,7 +270,7 @@ namespace MultiSensorSetupWizard.ViewModels
 
             // Clears only the given bits; for example, clearing DisableDhcp leaves DisableStaticIp
             // as it was.
-            networkConfigurations = (NetworkConfigurations)(networkConfigurations & ~flag);
+            networkConfigurations = networkConfigurations & ~flag;
         }
 
         public override IEnumerable<SummaryItem> Summary()

@@ -44,7 +44,7 @@ namespace MultiSensorSetupWizard.ViewModels
         public OperationModeViewModel(Model model)
         {
             _model = model;
-            this.WhenActivated((Action<CompositeDisposable>)OnActivation);
+            this.WhenActivated(OnActivation);
         }
 
 		private void OnActivation(CompositeDisposable disposables)

@@ -250,22 +250,22 @@ namespace MultiSensorSetupWizard.ViewModels
             }
         }
 
-        private void RestartNetworkManager(int key)
+        private void RestartNetworkManager(int instanceId)
         {
-            this.LogInfo($"Restarting `{INetworkManagerConfigurationService.WindowsServiceName} {key}` service.");
+            this.LogInfo($"Restarting `{INetworkManagerConfigurationService.WindowsServiceName} {instanceId}` service.");
 
             long sw = Stopwatch.GetTimestamp();
             try
             {
-                _networkManagerConfigurationService.RestartService(key);
+                _networkManagerConfigurationService.RestartService(instanceId);
             }
             catch (Exception ex)
             {
                 // The completion line is logged even after a failure, so its timing is not proof
                 // of success.
-                this.LogError($"Failed to restart `{INetworkManagerConfigurationService.WindowsServiceName} {key}` service. {ex}");
+                this.LogError($"Failed to restart `{INetworkManagerConfigurationService.WindowsServiceName} {instanceId}` service. {ex}");
             }
-            this.LogInfo($"Restarted `{INetworkManagerConfigurationService.WindowsServiceName} {key}` service in {Stopwatch.GetElapsedTime(sw).TotalMilliseconds} ms.");
+            this.LogInfo($"Restarted `{INetworkManagerConfigurationService.WindowsServiceName} {instanceId}` service in {Stopwatch.GetElapsedTime(sw).TotalMilliseconds} ms.");
         }
 
         private bool ConfigureRtspServer()
@@ -354,7 +354,7 @@ namespace MultiSensorSetupWizard.ViewModels
             this.LogDebug($"Scanning for new address for device: '{name}'...");
             // The subscription is disposed on return, which ends the scan.
             using var discovery = _discoveryService
-                .DiscoverDevices("_MultiSensorVideo._tcp.local.")
+                .DiscoverDevices(IDiscoveryService.VideoProtocol)
                 .Subscribe(device =>
                 {
                     this.LogDebug($"Found device '{device.Name}' while scanning.");
