@@ -52,8 +52,7 @@ namespace MultiSensorSetupWizard.Controls
 
         public static Point Intersection(int longitudeLine, int latitudeLine)
         {
-            var cornerA = Intersection(LongitudeLine(longitudeLine), LatitudeLine(latitudeLine));
-            return cornerA;
+            return Intersection(LongitudeLine(longitudeLine), LatitudeLine(latitudeLine));
         }
 
         private static Point Intersection(Func<double, Point> longitudeFunc, Func<double, Point> latitudeFunc)

@@ -16,7 +16,7 @@ public class PageToRectangleColourMultiConverter : IMultiValueConverter
     /// <summary>
     /// Parsed once and shared by every binding.
     /// </summary>
-    private static readonly object s_green = (object)new BrushConverter().ConvertFrom("#40B357");
+    private static readonly object s_green = new BrushConverter().ConvertFrom("#40B357");
 
     public object Convert(IList<object?> values, Type targetType, object? parameter, CultureInfo culture)
     {
