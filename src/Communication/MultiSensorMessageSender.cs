@@ -91,21 +91,17 @@ public class MultiSensorMessageSender : IDisposable
 
         // Waits on the async connect so that the connection timeout can be enforced. The client is
         // closed before throwing, on a timeout or a failed connect, so its socket is not leaked.
-        bool connected;
         try
         {
-            connected = tcpClient.ConnectAsync(address.Host, address.Port).Wait(timeout);
+            if (!tcpClient.ConnectAsync(address.Host, address.Port).Wait(timeout))
+            {
+                throw new TimeoutException($"TcpClient.ConnectAsync timed out after {timeout.TotalSeconds}s");
+            }
         }
         catch
         {
             tcpClient.Close();
             throw;
-        }
-
-        if (!connected)
-        {
-            tcpClient.Close();
-            throw new TimeoutException($"TcpClient.ConnectAsync timed out after {timeout.TotalSeconds}s");
         }
 
         return tcpClient;
